@@ -1,0 +1,405 @@
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using RS_Modbus_Communications;
+using IXRIVIO_426;
+using static System.Diagnostics.Debug;
+using System.Diagnostics;
+using System.Xml.Serialization;
+using Microsoft.Win32;
+
+namespace RalroMex
+{
+    public partial class MainWindow : Window
+    {
+        private const int minCharge = 15;
+        /// <summary>
+        /// Program manager
+        /// </summary>
+        private Program program = Program.Instance;
+
+        private Thread Thread_GetDynamicValues;
+        private Thread Thread_GetAdapterName;
+        private Thread Thread_FindComPorts;
+        private readonly string NoPortsAvailable_str = "Нет доступных портов";
+
+        private const string vidPattern = @"VID_([0-9A-F]{4})";
+        private const string pidPattern = @"PID_([0-9A-F]{4})";
+
+        private int TX_counter = 0;
+        private int RX_counter = 0;
+        private int ER_counter = 0;
+
+        private readonly int Poll_Period_ms = 1000;
+
+
+        //Регистры, куда будут писаться значения из полей ввода
+        IXRIVIO_426.Registers_Sensor regsToWrite = new IXRIVIO_426.Registers_Sensor();
+        private IXRIVIO_426.Registers_General regsToWrite_deviceInfo = new Registers_General();
+
+        // Create a chart  
+        MovingChart mc = new MovingChart( 6 );
+        IXRIVIO_426.AccessLevels accessLevel = IXRIVIO_426.AccessLevels._User;
+        Stopwatch stopWatch = new Stopwatch();
+
+        /// <summary>
+        /// Собираем вывод DeviceInfo в кучу
+        /// </summary>
+        List<TBox> TBoxesListDeviceInfo = new List<TBox>();
+
+        private List<SensorDataField> SensorDataFields = new List<SensorDataField>();
+
+        /// <summary>button that is assigned to a sensor</summary>
+        private Button SelectedSensorButton = new Button();
+        private readonly ushort[] gain_arr = { 0, 1, 2, 4, 8, 16 };
+        private string TBox_SN_orig = "";
+        private string TBox_MB_Addr_orig= "";
+        private string TBox_ManufTime_orig = "";
+        private string TBox_VerifDate_orig = "";
+        private string TBox_Period_orig = "";
+        private string TBox_VerifPeriod_orig = "";
+
+        private ConfigFile CfgToWrite = new ConfigFile();
+
+        bool ButtonsAreHidden = false;
+
+        string file_name = "";
+
+        bool ResumeReadDynamicThread = false;
+        bool SoundIsOff = false;
+        bool downloadFromServer = false;
+        bool ShowADC = false;
+
+        #region Параметры чарта
+        double Chart_AxisY_MinValue = -32768;
+        double Chart_AxisY_MaxValue = 32768;
+        double Chart_Step = 8192;
+        #endregion Chart parameters
+
+        private  readonly string URL_ZENTARIA = "https://manufacturer.example";
+        bool dark = true;
+
+        internal MainWindow Window_Main;
+        internal Border Border_MainWindow;
+        internal Grid Grid_Head;
+        internal Button Btn_switchTheme;
+        internal Button Btn_help;
+        internal Button Btn_UpdateSW;
+        internal Button Btn_hide;
+        internal Button Btn_max;
+        internal Button Btn_close;
+        internal Label Label_ProgName;
+        internal Button Btn_OpenWebPage;
+        internal Grid Grid_Menu;
+        internal ColumnDefinition column_border;
+        internal Button Btn_HideButtons;
+        internal Grid Grid_Buttons;
+        internal Button Btn_OpenConfig;
+        internal Button Btn_SaveConfig;
+        internal Button Btn_Archive;
+        internal Button Btn_Calibrate;
+        internal Grid Grid_ServiceModeOn;
+        internal Button Btn_Service;
+        internal Button Btn_Upgrade_SW;
+        internal Button Btn_Mute;
+        internal Image Img_Mute;
+        internal TextBlock Label_Mute;
+        internal Button Btn_Reset;
+        internal Button Btn_ChangePassword;
+        internal Button Btn_Autocorrection;
+        internal Button Btn_FactoryMode;
+        internal Button Btn_DoNotTouch;
+        internal Grid Grid_Main;
+        internal Image Img_PG_TOP;
+        internal Image Img_PG_BOT;
+        internal Image Img_PG_CAP;
+        internal Grid Grid_Scheme;
+        internal Button Btn_Scheme_SensorTC1;
+        internal Button Btn_Scheme_SensorEC1;
+        internal Button Btn_Scheme_SensorO2;
+        internal Button Btn_Scheme_SensorEC2;
+        internal Button Btn_Scheme_SensorTC2;
+        internal Button Btn_Scheme_SensorEC3;
+        internal Grid Grid_Chart;
+        internal Grid Grid_ChartButtons;
+        internal CheckBox ChBox_LineVisible_1;
+        internal Label Label_LineVisible_1;
+        internal CheckBox ChBox_LineVisible_2;
+        internal Label Label_LineVisible_2;
+        internal CheckBox ChBox_LineVisible_3;
+        internal Label Label_LineVisible_3;
+        internal CheckBox ChBox_LineVisible_4;
+        internal Label Label_LineVisible_4;
+        internal CheckBox ChBox_LineVisible_5;
+        internal Label Label_LineVisible_5;
+        internal CheckBox ChBox_LineVisible_6;
+        internal Label Label_LineVisible_6;
+        internal Button Btn_LineVisibleToggle_1;
+        internal Button Btn_LineVisibleToggle_2;
+        internal Button Btn_LineVisibleToggle_3;
+        internal Button Btn_LineVisibleToggle_4;
+        internal Button Btn_LineVisibleToggle_5;
+        internal Button Btn_LineVisibleToggle_6;
+        internal Grid Grid_ChartRange;
+        internal Button Btn_ShowADC;
+        internal StackPanel SP_ChartRange;
+        internal TextBox TBox_AxisY_MinValue;
+        internal TextBox TBox_AxisY_MaxValue;
+        internal Button Btn_SetChartRange;
+        internal LiveCharts.Wpf.CartesianChart Chart;
+        internal LiveCharts.Wpf.Axis Chart_AxisX;
+        internal LiveCharts.Wpf.Separator X_Sep;
+        internal LiveCharts.Wpf.Axis Chart_AxisY;
+        internal LiveCharts.Wpf.Separator Y_Sep;
+        internal Grid Grid_DeviceDisplay;
+        internal Button Btn_DateTime;
+        internal Label Label_Temperature;
+        internal Label Label_Charge;
+        internal Label Label_Voltage;
+        internal ProgressBar PrBar_Charge;
+        internal Button Btn_BatterySettings;
+        internal Label Label_Ch1_GasType;
+        internal Label Label_Ch1_Units;
+        internal Label Label_Z1;
+        internal Label Label_Ch1_Concentration;
+        internal Label Label_Ch1_ADC;
+        internal Label Label_S1;
+        internal Label Label_Ch2_GasType;
+        internal Label Label_Ch2_Units;
+        internal Label Label_Z2;
+        internal Label Label_Ch2_Concentration;
+        internal Label Label_Ch2_ADC;
+        internal Label Label_S2;
+        internal Label Label_Ch3_GasType;
+        internal Label Label_Ch3_Units;
+        internal Label Label_Z3;
+        internal Label Label_Ch3_Concentration;
+        internal Label Label_Ch3_ADC;
+        internal Label Label_S3;
+        internal Label Label_Ch4_GasType;
+        internal Label Label_Ch4_Units;
+        internal Label Label_Z4;
+        internal Label Label_Ch4_Concentration;
+        internal Label Label_Ch4_ADC;
+        internal Label Label_S4;
+        internal Label Label_Ch5_Concentration;
+        internal Label Label_Ch5_ADC;
+        internal Label Label_S5;
+        internal Label Label_Ch5_GasType;
+        internal Label Label_Ch5_Units;
+        internal Label Label_Z5;
+        internal Label Label_Ch6_Concentration;
+        internal Label Label_Ch6_ADC;
+        internal Label Label_S6;
+        internal Label Label_Ch6_GasType;
+        internal Label Label_Ch6_Units;
+        internal Label Label_Z6;
+        internal Button Btn_Channel_1;
+        internal Button Btn_Channel_2;
+        internal Button Btn_Channel_3;
+        internal Button Btn_Channel_4;
+        internal Button Btn_Channel_5;
+        internal Button Btn_Channel_6;
+        internal Border Border_SensorInfo;
+        internal Grid Grid_SensorData;
+        internal Label Label_ChannelData;
+        internal Button Btn_SensorSaveConfig;
+        internal Button Btn_SensorOpenConfig;
+        internal Button Btn_SensorOpenCoefs;
+        internal Button Btn_LMP;
+        internal Label Label_SettingsUpdated;
+        internal Button Btn_WriteSensorData;
+        internal Button Btn_ReadSensorData;
+        internal Grid Grid_SensorDataFields;
+        internal ColumnDefinition ColDef_SensorData_1;
+        internal ColumnDefinition ColDef_SensorData_2;
+        internal ColumnDefinition ColDef_SensorData_3;
+        internal ColumnDefinition ColDef_SensorData_4;
+        internal ColumnDefinition ColDef_SensorData_5;
+        internal ColumnDefinition ColDef_SensorData_6;
+        internal ColumnDefinition ColDef_SensorData_7;
+        internal Grid Grid_SensorType;
+        internal TextBox TBox_SensorType;
+        internal ComboBox Cbox_SensorType;
+        internal Grid Grid_SensorTypeLock;
+        internal Grid Grid_Gas;
+        internal TextBox TBox_GasFormula;
+        internal Grid Grid_GasLock;
+        internal Grid Grid_UnitsMeas;
+        internal TextBox TBox_Units;
+        internal ComboBox Cbox_SensorUnitsMeas;
+        internal Grid Grid_UnitsMeasLock;
+        internal Grid Grid_UnitsView;
+        internal TextBox TBox_UnitsDisplay;
+        internal ComboBox Cbox_SensorUnitsView;
+        internal Grid Grid_UnitsViewLock;
+        internal Grid Grid_DiscrMeas;
+        internal TextBox TBox_DiscrMeas;
+        internal ComboBox Cbox_SensorDiscrMeas;
+        internal Grid Grid_DiscrMeasLock;
+        internal Grid Grid_DiscrView;
+        internal TextBox TBox_DiscrView;
+        internal ComboBox Cbox_SensorDiscrView;
+        internal Grid Grid_DiscrViewLock;
+        internal Grid Grid_Range;
+        internal TextBox TBox_Range;
+        internal Label Label_UnitsRange;
+        internal Grid Grid_RangeLock;
+        internal Grid Grid_ADC_Zero;
+        internal TextBox TBox_ADC_Zero;
+        internal Grid Grid_ADC_Zero_Lock;
+        internal Grid Grid_ADC_Span;
+        internal TextBox TBox_ADC_Span;
+        internal Grid Grid_ADC_Span_Lock;
+        internal Grid Grid_SensorGain;
+        internal TextBox TBox_Gain;
+        internal ComboBox Cbox_SensorGain;
+        internal Grid Grid_Gain_Lock;
+        internal Grid Grid_CalibConc;
+        internal TextBox TBox_CalibConc;
+        internal Label Label_UnitsCalibConc;
+        internal Grid Grid_CalibConc_Lock;
+        internal Grid Grid_DeadZone;
+        internal TextBox TBox_DeadZone;
+        internal Label Label_UnitsDeadZone;
+        internal Grid Grid_DeadZone_Lock;
+        internal Grid Grid_MolarMass;
+        internal TextBox TBox_MolarMass;
+        internal Label Label_Units_MolarMass;
+        internal Grid Grid_MolarMass_Lock;
+        internal Grid Grid_MesPID;
+        internal TextBox TBox_MesPID;
+        internal Label Label_Units_MesPID;
+        internal Grid Grid_MesPID_Lock;
+        internal Grid Grid_PerPID;
+        internal TextBox TBox_PerPID;
+        internal Label Label_Units_PerPID;
+        internal Grid Grid_PerPID_Lock;
+        internal Grid Grid_TH_TC;
+        internal Label Label_TH_TC;
+        internal TextBox TBox_TH_TC;
+        internal Label Label_UnitsThreshTC;
+        internal Grid Grid_TH_TC_Lock;
+        internal Grid Grid_Limit_1;
+        internal Button Btn_Lim1_Sign;
+        internal TextBox TBox_Limit_1;
+        internal Label Label_Units_Limit1;
+        internal Grid Grid_Limit_1_Lock;
+        internal Grid Grid_Limit_2;
+        internal Button Btn_Lim2_Sign;
+        internal TextBox TBox_Limit_2;
+        internal Label Label_Units_Limit2;
+        internal Grid Grid_Limit_2_Lock;
+        internal Grid Grid_Limit_3;
+        internal Button Btn_Lim3_Sign;
+        internal TextBox TBox_Limit_3;
+        internal Label Label_Units_Limit3;
+        internal Grid Grid_Limit_3_Lock;
+        internal Grid Grid_Hysteresis_1;
+        internal TextBox TBox_Hysteresis_1;
+        internal Label Label_Units_Hyster1;
+        internal Grid Grid_Hysteresis_1_Lock;
+        internal Grid Grid_Hysteresis_2;
+        internal TextBox TBox_Hysteresis_2;
+        internal Label Label_Units_Hyster2;
+        internal Grid Grid_Hysteresis_2_Lock;
+        internal Grid Grid_Hysteresis_3;
+        internal TextBox TBox_Hysteresis_3;
+        internal Label Label_Units_Hyster3;
+        internal Grid Grid_Hysteresis_3_Lock;
+        internal Grid Grid_Alarm_1;
+        internal TextBox TBox_Alarm_1;
+        internal Button Btn_Alarm_1_Edit;
+        internal Grid Grid_Alarm_1_Lock;
+        internal Grid Grid_Alarm_2;
+        internal TextBox TBox_Alarm_2;
+        internal Button Btn_Alarm_2_Edit;
+        internal Grid Grid_Alarm_2_Lock;
+        internal Grid Grid_Alarm_3;
+        internal TextBox TBox_Alarm_3;
+        internal Button Btn_Alarm_3_Edit;
+        internal Grid Grid_Alarm_3_Lock;
+        internal Grid Grid_WarmUpTime;
+        internal TextBox TBox_WarmUpTime;
+        internal Label Label_WarmUpSeconds;
+        internal Grid Grid_WarmUpTime_Lock;
+        internal Grid Grid_Delta;
+        internal TextBox TBox_Delta;
+        internal Label Label_Units_Delta;
+        internal Grid Grid_Delta_Lock;
+        internal Grid Grid_DeltaPeriod;
+        internal TextBox TBox_DeltaPeriod;
+        internal Label Label_DeltaSeconds;
+        internal Grid Grid_DeltaPeriod_Lock;
+        internal Grid Grid_CalibPeriod;
+        internal TextBox TBox_CalibPeriod;
+        internal Label Label_CalibPeriodDays;
+        internal Grid Grid_CalibPeriod_Lock;
+        internal Grid Grid_CalibDate;
+        internal Label Label_CalibDate;
+        internal ToolTip ToolTip_Label_CalibDate;
+        internal TextBox TBox_CalibDate;
+        internal ToolTip ToolTip_TBox_CalibDate;
+        internal Grid Grid_CalibDate_Lock;
+        internal Grid Grid_Ex;
+        internal Label Label_Ex;
+        internal TextBox TBox_Ex;
+        internal Label Label_Units_Ex;
+        internal Grid Grid_Ex_Lock;
+        internal Button Btn_CalibDate;
+        internal Grid Grid_DeviceInfo;
+        internal Label Label_DeviceInfo;
+        internal Button Btn_Update_SW_Warnin;
+        internal TextBox TBox_SN;
+        internal TextBox TBox_HW_Vers;
+        internal TextBox TBox_BL_Vers;
+        internal TextBox TBox_FW_Vers;
+        internal Button Btn_Update_SW_Warning;
+        internal TextBox TBox_MB_Addr;
+        internal Button Btn_DT_ManufDate;
+        internal TextBox TBox_ManufTime;
+        internal Button Btn_DT_VerifDate;
+        internal TextBox TBox_VerifDate;
+        internal TextBox TBox_MotoHours;
+        internal TextBox TBox_Period;
+        internal TextBox TBox_VerifPeriod;
+        internal TextBox TBox_AutoCorr;
+        internal ComboBox Cbox_AutoCorr;
+        internal Button Btn_SaveFactorySettings;
+        internal Button Btn_ResetToFactorySettings;
+        internal Button Btn_UpdateDeviceInfo;
+        internal Button Btn_WriteDeviceInfo;
+        internal Grid Grid_Status;
+        internal Label Label_DeviceStatus;
+        internal Label Label_StatusResult;
+        internal TextBlock TBlock_Status;
+        internal System.Windows.Shapes.Ellipse Connected_Dot_0;
+        internal ComboBox Cbox_ports;
+        internal Button Btn_connect;
+        internal Label Label_DevAddr;
+        internal TextBox TBox_DevAddr;
+        internal Button Btn_ChangeAdapterName;
+        internal TextBlock TextBlock_AdapterName;
+        internal Label Label_ProgStatus;
+        internal Label Label_AccessLevel;
+        internal Label Label_TX;
+        internal Label Label_RX;
+        internal Label Label_ERR;
+        internal Button Btn_NullCounters;
+        internal Grid Grid_BlackOut;
+        internal Label Label_Reading;
+        internal TextBlock TextBlock_Reading;
+        internal ProgressBar ProgressBar_Connecting;
+        internal TextBlock TextBlock_WriteAllDetails;
+        internal Label Label_NoConnection;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            Label_ProgName.DataContext = program;
+            Chart.DataContext = mc;
+            this.DataContext = this;
+        }
+    }
+}
