@@ -9,7 +9,6 @@ using System.IO.Ports;
 using System.Runtime.Remoting.Messaging;
 using HtmlAgilityPack;
 using LiveCharts;
-using LiveCharts.Dtos;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 
@@ -186,10 +185,10 @@ namespace RalroMex
             {
                 if (Sensors[i].IsEnabled)
                     Header += $"Сенсор {i + 1}:;{Sensors[i].GasFormula};{Sensors[i].UnitsView};" +
-                              $"{MainWindow.Uint32ToFloat(Sensors[i].Registers.Range):0}" + ";" +
-                              $"{MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_1):0}" + ";" +
-                              $"{MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_2):0}" + ";" +
-                              $"{MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_3):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Range):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_1):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_2):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_3):0}" + ";" +
                               $"{CastingHelper.FromUnixTimeSeconds(Sensors[i].Registers.CalibDate).ToString("dd/MM/yyyy")};\r";
                 else
                     Header += $"Сенсор {i + 1}:;" + ConcWasNotMeasured;
@@ -238,6 +237,10 @@ namespace RalroMex
         {
             return BitConverter.ToUInt32(BitConverter.GetBytes(val_float), 0);
         }
+        private static float Uint32ToFloat(UInt32 val_32)
+        {
+            return BitConverter.ToSingle(BitConverter.GetBytes(val_32), 0);
+        }
         #region Демо
 
         /// <summary>
@@ -257,6 +260,12 @@ namespace RalroMex
             Demo_DynamicRegs.UnixTime = (uint)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             DynamicValues = Demo_DynamicRegs;
             DynamicValues.AccessLevel = (ushort)accessLevel;
+            Sensors[0].Registers.Concentration = DynamicValues.Concentration_1;
+            Sensors[1].Registers.Concentration = DynamicValues.Concentration_2;
+            Sensors[2].Registers.Concentration = DynamicValues.Concentration_3;
+            Sensors[3].Registers.Concentration = DynamicValues.Concentration_4;
+            Sensors[4].Registers.Concentration = DynamicValues.Concentration_5;
+            Sensors[5].Registers.Concentration = DynamicValues.Concentration_6;
             Sensors[0].IsEnabled = true;
             Sensors[1].IsEnabled = true;
             Sensors[2].IsEnabled = true;

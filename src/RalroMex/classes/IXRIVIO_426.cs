@@ -10,6 +10,7 @@ using iTextSharp.text.pdf;
 using iTextSharp.text;
 using System.IO;
 using System.Threading.Tasks;
+using System.Runtime.InteropServices;
 
 namespace RalroMex
 {
@@ -44,7 +45,7 @@ namespace RalroMex
 					old_vers_main = "v." + string.Format("{0:00}", BitConverter.GetBytes(DeviceInfo.FW_vers)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(DeviceInfo.FW_vers)[0]);
 					new_vers_main = "v." + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortMain)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortMain)[0]);
 					new_vers_sens = "v." + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortSens)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortSens)[0]);
-					if (updateVersionShortMain > MainWindow.device.DeviceInfo.FW_vers)
+					if (updateVersionShortMain > DeviceInfo.FW_vers)
 					{
 						UpdateNeeded = true;
 						return true;
@@ -154,6 +155,66 @@ namespace RalroMex
 			readArchiveInProcess = false;
 		}
 
+		// Коды событий (EventArchive) и статуса (по битам) - как в расшифровке eventsDescription / statusDescription
+		private static readonly string[] EventCodes = { "A1", "A2", "A3", "OV", "ON", "OF", "CL", "PD", "DT", "CG", "CN", "CF", "CC", "25", "ST", "PN", "PF", "P1", "P2", "P3", "P4", "P5", "P6" };
+		private const string StatusCodes = "ПКВБАФТОНСДWIЗ";
+
+		/// <summary>
+		/// Разбор байтов архива: запись - [rec_start][размер]...[CRC_XOR], CRC_XOR - XOR всех предыдущих байтов записи
+		/// </summary>
+		internal void ParseRecords(byte[] data)
+		{
+			int sizeNormal = Marshal.SizeOf(typeof(RecordNormal_t));
+			int pos = 0;
+			while (pos + 1 < data.Length)
+			{
+				int size = data[pos + 1];
+				byte crc = 0;
+				for (int i = 0; i < size - 1 && pos + i < data.Length; i++) crc ^= data[pos + i];
+				if (size < Marshal.SizeOf(typeof(RecordShort_t)) || pos + size > data.Length || crc != data[pos + size - 1])
+				{
+					pos++; // не начало записи - ищем следующее
+					continue;
+				}
+				// Начало у всех записей общее; значения: в RecordAlarm_t - 4, в остальных полных - 6
+				byte[] bytes = new byte[Math.Max(size, sizeNormal)];
+				Array.Copy(data, pos, bytes, 0, size);
+				RecordNormal_t rec = CastingHelper.CastToStruct<RecordNormal_t>(bytes);
+				int valuesCount = size >= sizeNormal ? 6 : size >= Marshal.SizeOf(typeof(RecordAlarm_t)) ? 4 : 0;
+				byte[] views = { rec.sView_1, rec.sView_2, rec.sView_3, rec.sView_4, rec.sView_5, rec.sView_6 };
+				ushort[] values = { rec.Value_1, rec.Value_2, rec.Value_3, rec.Value_4, rec.Value_5, rec.Value_6 };
+				string[] conc = new string[6];
+				for (int i = 0; i < valuesCount; i++)
+				{
+					// view: младшие 4 бита - число знаков после точки, бит 7 - тревога
+					conc[i] = (values[i] / Math.Pow(10, views[i] & 0x0F)).ToString("F" + (views[i] & 0x0F)).Replace(',', '.') + ((views[i] & 0x80) != 0 ? " A" : "");
+				}
+				string status = "";
+				for (int i = 0; i < StatusCodes.Length; i++)
+					if ((rec.status & (1 << i)) != 0) status += StatusCodes[i];
+
+				recordsList.Add(new ArchiveRecord
+				{
+					ID = rec.ID.ToString(),
+					RecSize = size.ToString(),
+					Event = rec.Event < EventCodes.Length ? EventCodes[rec.Event] : rec.Event.ToString(),
+					DateTime = rec.date_time.FromUnixTimeSeconds().ToString("dd.MM.yyyy HH:mm:ss"),
+					Status = status == "" ? "-" : status,
+					Ch_1_Concentration = conc[0],
+					Ch_2_Concentration = conc[1],
+					Ch_3_Concentration = conc[2],
+					Ch_4_Concentration = conc[3],
+					Ch_5_Concentration = conc[4],
+					Ch_6_Concentration = conc[5],
+					Charge = rec.val_bat.ToString(),
+					Temperature = rec.tempterature.ToString(),
+					Pressure = (rec.pressure / 100.0).ToString("0.00").Replace(',', '.'),
+				});
+				recCounterTrue++;
+				pos += size;
+			}
+		}
+
 		public bool Archive_ReadingInProcess()
 		{
 			return readArchiveInProcess;
@@ -199,10 +260,10 @@ namespace RalroMex
 			{
 				if (Sensors[i].IsEnabled)
 					dateTime_ru += $"Сенсор {i + 1}: " + Sensors[i].GasFormula.PadRight(10, ' ') + Sensors[i].UnitsView.PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
 						Sensors[i].Registers.CalibDate.FromUnixTimeSeconds().ToString("dd/MM/yyyy").PadRight(13, ' ') + '\r';
 				else
 					dateTime_ru += $"Сенсор {i + 1}: " + empty;
@@ -212,10 +273,10 @@ namespace RalroMex
 					TableCircuitName_ru += Sensors[i].GasFormula.PadRight(8, ' ') + '|';
 				if (Sensors[i].IsEnabled)
 					dateTime_en += $"Sensor {i + 1}: " + Sensors[i].GasFormula.PadRight(10, ' ') + GetUnits_eng(Sensors[i].Registers.units_view).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
-						string.Format("{0:0}", MainWindow.Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
+						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
 						Sensors[i].Registers.CalibDate.FromUnixTimeSeconds().ToString("dd/MM/yyyy").PadRight(13, ' ') + '\r';
 				else
 					dateTime_en += $"Sensor {i + 1}: " + empty;
@@ -489,7 +550,7 @@ namespace RalroMex
 
 			ushort address_delta = (ushort)(RegAddr_Delta + (ushort)(RegAddr_Sensor_1 * (ushort)SensorNum));
 			ushort address_deltaPeriod = (ushort)(RegAddr_DeltaPeriod + (ushort)(RegAddr_Sensor_1 * (ushort)SensorNum));
-			uint deltaUint = MainWindow.FloatToUint32(delta);
+			uint deltaUint = FloatToUint32(delta);
 			err = classes.Communication.ModbusRTU.WriteRegister_32(address_delta, deltaUint);
 			if (err != 0) return err;
 

@@ -7,9 +7,7 @@ using RalroMex.classes;
 using static RalroMex.classes.Communication;
 using System.Linq;
 using System.Windows;
-using RalroMex.windows;
 using HtmlAgilityPack;
-using RalroMex.model;
 using System.Text;
 using System.Runtime.InteropServices;
 
@@ -21,7 +19,7 @@ namespace RalroMex
         // ------------------------------------------------
         //  Variables
         // ------------------------------------------------
-        public byte MB_ADDR;
+        public byte MB_ADDR { get => ModbusRTU.SlaveAddr; set => ModbusRTU.SlaveAddr = value; }
 
         public Registers_Dynamic DynamicValues = new Registers_Dynamic();
         public Registers_General DeviceInfo = new Registers_General();
@@ -76,144 +74,14 @@ namespace RalroMex
         // Структуры для демо-режима (new_version)
         // ------------------------------------------------
 
-        public Registers_General Demo_DeviceInfo = new Registers_General
-        {
-            SN = 13042021,
-            ManufDate = 1000,
-            VerifDate = 1000,
-            Period = 30,
-            TimeWork = 55 + 60 * (7 + 60 * (2 + 24 * 130)),
-            AccessLevel = 0,
-            MB_addr = 1,
-            TimeSet = 100000,
-            LastRecNumber = 12,
-            Switchable = 0b110,
-            VerifPeriod = 365 * 2,
-            Status = 1,
-            BatteryLevel_red = 10,
-            BatteryLevel_green = 13
-        };
-        public Registers_Dynamic Demo_DynamicRegs = new Registers_Dynamic {
-            ADC_1 = 1025, ADC_2 = 1337, ADC_3 = 44, ADC_4 = 555, ADC_5 = 12222, ADC_6 = 42,
-            Concentration_1 =  7, Concentration_2 = 16, Concentration_3 = 4, Concentration_4 =  0, Concentration_5 =  81, Concentration_6 =  0,
-            Status = 0,
-            UnixTime = 1010,
-            AccessLevel = 0,
-            BitState = 0
-        };
-        public Registers_Sensor Demo_Sensor_1 = new Registers_Sensor()
-        {
-            Hysteresis_1 = 1000,
-            Hysteresis_2 = 2000,
-            Hysteresis_3 = 3000,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.MGM,
-            units_meas = (ushort)SensorUnits.MGM,
-            MolarMass = 22592,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'O',
-            CalibDate = 10000,
-            calibConc = 4000
-        };
-        public Registers_Sensor Demo_Sensor_2 = new Registers_Sensor()
-        {
-            Hysteresis_1 = 1220,
-            Hysteresis_2 = 2040,
-            Hysteresis_3 = 3500,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.VOL,
-            units_meas = (ushort)SensorUnits.VOL,
-            MolarMass = 161480,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'H',
-            CalibDate = 43689,
-            calibConc = 2371
-        };
-        public Registers_Sensor Demo_Sensor_3 = new Registers_Sensor()
-        {
-            Hysteresis_1 = 1585,
-            Hysteresis_2 = 3000,
-            Hysteresis_3 = 4100,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.VOL,
-            units_meas = (ushort)SensorUnits.VOL,
-            MolarMass = 22592,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'O',
-            CalibDate = 4398,
-            calibConc = 2344
-        };
-        public Registers_Sensor Demo_Sensor_4 = new Registers_Sensor()
-        {
-            Hysteresis_1 = 1123,
-            Hysteresis_2 = 4850,
-            Hysteresis_3 = 4900,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.VOL,
-            units_meas = (ushort)SensorUnits.VOL,
-            MolarMass = 18170,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'H',
-            CalibDate = 10002,
-            calibConc = 2332
-        };
-        public Registers_Sensor Demo_Sensor_5 = new Registers_Sensor()
-        {
-            Hysteresis_1 = 1830,
-            Hysteresis_2 = 4775,
-            Hysteresis_3 = 4888,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.VOL,
-            units_meas = (ushort)SensorUnits.VOL,
-            MolarMass = 17030,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'O',
-            CalibDate = 28678,
-            calibConc = 2331
-        };
-        public Registers_Sensor Demo_Sensor_6 = new Registers_Sensor() {
-            Hysteresis_1 = 1630,
-            Hysteresis_2 = 3259,
-            Hysteresis_3 = 4200,
-            Limit_1 = 1500,
-            Limit_2 = 3000,
-            Limit_3 = 4000,
-            units_view = (ushort)SensorUnits.VOL,
-            units_meas = (ushort)SensorUnits.VOL,
-            MolarMass = 32000,
-            LMP_2 = 7,
-            LMP_1 = 4,
-            Type = 1,
-            GasFormula_0 = 'C',
-            GasFormula_1 = 'M',
-            CalibDate = 15331,
-            calibConc = 2303
-        };
+        public Registers_General Demo_DeviceInfo;
+        public Registers_Dynamic Demo_DynamicRegs;
+        public Registers_Sensor Demo_Sensor_1;
+        public Registers_Sensor Demo_Sensor_2;
+        public Registers_Sensor Demo_Sensor_3;
+        public Registers_Sensor Demo_Sensor_4;
+        public Registers_Sensor Demo_Sensor_5;
+        public Registers_Sensor Demo_Sensor_6;
 
 
 
@@ -296,7 +164,7 @@ namespace RalroMex
         /// </summary>
         public int ChangePassword(ushort newPassword)
         {
-            AccessLevels level = (AccessLevels)DeviceInfo.AccessLevel;
+            AccessLevels level = (AccessLevels)DynamicValues.AccessLevel;
 
             if (level == AccessLevels._User) return ERR_ACCESS;
 
