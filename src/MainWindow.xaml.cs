@@ -161,6 +161,36 @@ namespace RalroMex
             }
         }
 
+        private void Btn_CalibDate_Click(object sender, RoutedEventArgs e)
+        {
+            TBox_CalibDate.Text = DateTime.Now.ToString("dd/MM/yy");
+            TBox_CheckChanges(TBox_CalibDate, null);
+        }
+
+        private void Btn_SaveFactorySettings_Click(object sender, RoutedEventArgs e)
+        {
+            if (MessageBox.Show("Сохранить текущие настройки прибора как заводские?", "", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
+            bool saved = device.SaveFactorySettings();
+            Label_ProgStatus.Content = saved ? "Заводские настройки сохранены" : "Не удалось сохранить заводские настройки";
+            Label_ProgStatus.Style = (Style)FindResource(saved ? "LabelStatus" : "LabelError");
+        }
+
+        private void Btn_ResetToFactorySettings_Click(object sender, RoutedEventArgs e)
+        {
+            if (MessageBox.Show("Восстановить заводские настройки прибора?", "", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
+            if (device.ResetToFactorySettings())
+            {
+                Thread_GetDynamicValues.Abort();
+                Thread thread_getInfo = new Thread(GetInfo);
+                thread_getInfo.Start();
+            }
+            else
+            {
+                Label_ProgStatus.Content = "Не удалось восстановить заводские настройки";
+                Label_ProgStatus.Style = (Style)FindResource("LabelError");
+            }
+        }
+
         private void Btn_Calibrate_Click(object sender, RoutedEventArgs e)
         {
             HideMenu();
@@ -178,7 +208,7 @@ namespace RalroMex
 
             Grid_BlackOut.Visibility = Visibility.Hidden;
             Thread_GetDynamicValues.Abort();
-            Thread thread_calibrate = new Thread(ReadDynamicValues);
+            Thread thread_calibrate = new Thread(GetDynamicValues);
             thread_calibrate.Start();
         }
 

@@ -44,6 +44,23 @@ namespace RalroMex
             _2 = 2,
             _3 = 3
         }
+        // Линии графика по каналам; On - пункт "Вкл." в списке автокорректировки
+        enum LineVisible_Spec
+        {
+            Griduvaemoe = 0,
+            RealData = 1,
+            TargetValue = 2,
+            Lim1OverFlag = 3,
+            Lim2OverFlag = 4,
+            ErrorFlag = 5,
+            On = 1
+        }
+        // Биты регистра Switchable
+        enum SwitchableBits
+        {
+            AutoCorrActive = 0x0001,
+            Mute = 0x0004
+        }
         public static IXRIVIO_426.SensorNumber SelectedSensorNumber = IXRIVIO_426.SensorNumber._1;
         public static IXRIVIO_426.SensorStruct_t SelectedSensor = new IXRIVIO_426.SensorStruct_t {
             CoefTableLinear_arr = new ushort[40],

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Threading;
-using IXRIVIO_426;
+using static RalroMex.IXRIVIO_426;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using System.IO;
@@ -819,6 +819,47 @@ namespace RalroMex
         }
         
         /// <summary>
+        /// Open window with battery thresholds
+        /// </summary>
+        private void Btn_BatterySettings_Click(object sender, RoutedEventArgs e)
+        {
+            Thread_GetDynamicValues.Abort();
+            TextBlock_Reading.Text = "";
+            Grid_BlackOut.Visibility = Visibility.Visible;
+
+            BatterySettings b = new BatterySettings();
+            Point position = PointToScreen(Mouse.GetPosition(this));
+            b.Left = position.X;
+            b.Top = position.Y;
+            b.ShowDialog();
+
+            Grid_BlackOut.Visibility = Visibility.Hidden;
+            Thread_GetDynamicValues = new Thread(GetDynamicValues);
+            Thread_GetDynamicValues.Start();
+        }
+
+        /// <summary>
+        /// Set the chart range in ADC mode
+        /// </summary>
+        private void Btn_SetChartRange_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Chart_AxisY_MinValue = Convert.ToDouble(TBox_AxisY_MinValue.Text);
+                Chart_AxisY_MaxValue = Convert.ToDouble(TBox_AxisY_MaxValue.Text);
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Проверьте значения!");
+                return;
+            }
+            Chart_Step = (Chart_AxisY_MaxValue - Chart_AxisY_MinValue) / 8;
+            Chart_AxisY.MinValue = Chart_AxisY_MinValue;
+            Chart_AxisY.MaxValue = Chart_AxisY_MaxValue;
+            Y_Sep.Step = Chart_Step;
+        }
+
+        /// <summary>
         /// Display values in ADC or in percentage
         /// </summary>
         /// <param name="sender"></param>
@@ -848,6 +889,77 @@ namespace RalroMex
                 SP_ChartRange.Visibility = Visibility.Visible;
             }
             mc.NullifyAllValues();
+        }
+
+        /// <summary>
+        /// Change password of the current access level
+        /// </summary>
+        private void Btn_ChangePassword_Click(object sender, RoutedEventArgs e)
+        {
+            HideMenu();
+            if (accessLevel == AccessLevels._User) return;
+
+            Thread_GetDynamicValues.Abort();
+            Password p = new Password(true);
+            Point position = PointToScreen(Mouse.GetPosition(this));
+            p.Left = position.X;
+            p.Top = position.Y;
+            p.ShowDialog();
+
+            Thread_GetDynamicValues = new Thread(GetDynamicValues);
+            Thread_GetDynamicValues.Start();
+        }
+
+        /// <summary>
+        /// Enable/disable zero autocorrection
+        /// </summary>
+        private void Btn_Autocorrection_Click(object sender, RoutedEventArgs e)
+        {
+            HideMenu();
+            bool on = (device.DeviceInfo.Switchable & (UInt16)SwitchableBits.AutoCorrActive) == 0;
+            int err = 0;
+            if (DemoMode)
+                device.DeviceInfo.Switchable ^= (UInt16)SwitchableBits.AutoCorrActive;
+            else
+            {
+                Thread_GetDynamicValues.Abort();
+                err = device.Autocorrection(on);
+                Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                Thread_GetDynamicValues.Start();
+            }
+            Label_ProgStatus.Content = err != 0 ? "Не удалось изменить автокорректировку" : on ? "Автокорректировка включена" : "Автокорректировка выключена";
+            Label_ProgStatus.Style = (Style)FindResource(err != 0 ? "LabelError" : "LabelStatus");
+            if (err == 0) Cbox_AutoCorr.SelectedIndex = on ? 1 : 0;
+        }
+
+        /// <summary>
+        /// Factory mode: all fields of the sensor and the factory settings (from the service level)
+        /// </summary>
+        private void Btn_FactoryMode_Click(object sender, RoutedEventArgs e)
+        {
+            HideMenu();
+            if (accessLevel < AccessLevels._Service) return;
+            FactoryModeOn = !FactoryModeOn;
+            SetAccessLevel((AccessLevels)device.DynamicValues.AccessLevel);
+        }
+
+        /// <summary>
+        /// Upgrade SW from the title bar
+        /// </summary>
+        private void Btn_UpdateSW_Click(object sender, RoutedEventArgs e)
+        {
+            Btn_Upgrade_SW_Click(sender, e);
+        }
+
+        private void Btn_switchTheme_Click(object sender, RoutedEventArgs e)
+        {
+            dark = !dark;
+            Border_MainWindow.Background = dark ? System.Windows.Media.Brushes.Black : System.Windows.Media.Brushes.White;
+        }
+
+        private void Btn_help_Click(object sender, RoutedEventArgs e)
+        {
+            MessageBox.Show(program.Title, "О программе", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         /// <summary>

@@ -184,6 +184,45 @@ namespace RalroMex
 			}
 		}
 
+		/// <summary>
+		/// Установка уровня доступа: подпись, цвет сервисного меню, видимость и блокировка полей сенсора
+		/// </summary>
+		private void SetAccessLevel(IXRIVIO_426.AccessLevels level)
+		{
+			accessLevel = FactoryModeOn ? IXRIVIO_426.AccessLevels._Factory : level;
+			switch (accessLevel)
+			{
+				case IXRIVIO_426.AccessLevels._Admin:
+					Grid_ServiceModeOn.Background = (Brush)FindResource("Theme.DetailsColorOrange");
+					Label_AccessLevel.Foreground = (Brush)FindResource("Theme.DetailsColorOrange");
+					Label_AccessLevel.Content = "Уровень доступа: Администратор";
+					break;
+				case IXRIVIO_426.AccessLevels._Service:
+				case IXRIVIO_426.AccessLevels._Factory:
+					Grid_ServiceModeOn.Background = (Brush)FindResource("Theme.DetailsColorRedOrange");
+					Label_AccessLevel.Foreground = (Brush)FindResource("Theme.DetailsColorRedOrange");
+					Label_AccessLevel.Content = FactoryModeOn ? "Уровень доступа: Завод" : "Уровень доступа: Сервис";
+					break;
+				default:
+					Grid_ServiceModeOn.Background = Brushes.Transparent;
+					Label_AccessLevel.Foreground = (Brush)FindResource("Theme.FontColor.Disabled");
+					Label_AccessLevel.Content = "Уровень доступа: Пользователь";
+					break;
+			}
+			Btn_SaveFactorySettings.Visibility = FactoryModeOn ? Visibility.Visible : Visibility.Collapsed;
+			Btn_ResetToFactorySettings.Visibility = FactoryModeOn ? Visibility.Visible : Visibility.Collapsed;
+
+			int row = 1, column = 0;
+			foreach (SensorDataField field in SensorDataFields)
+			{
+				if (accessLevel >= field.accessLevel)
+					SensorDataField_Show(field, ref row, ref column);
+				else
+					field.gridInstance.Visibility = Visibility.Collapsed;
+				field.gridInstanceLock.Visibility = accessLevel >= field.accessLevel_write ? Visibility.Hidden : Visibility.Visible;
+			}
+		}
+
 		public void GetDynamicValues()
 		{
 			/* Прием даннных осуществляется в отдельном потоке

@@ -11,9 +11,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using LiveCharts;
 using LiveCharts.Wpf;
-using IXRIVIO_426;
+using static RalroMex.IXRIVIO_426;
 using RalroMex.classes;
-using RalroMex.webPages;
 
 
 namespace RalroMex

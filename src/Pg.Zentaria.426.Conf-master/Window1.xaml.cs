@@ -4,26 +4,21 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using MODBUS_RTU;
 using System.Windows.Threading;
 using System.Windows.Media.TextFormatting;
 using System.Runtime.Versioning;
 using RalroMex;
-using BrasaVia;
 using LiveCharts;
 using System.Diagnostics.CodeAnalysis;
 using System.Management;
 using System.Collections.Concurrent;
-using LiveCharts.Definitions;
 using LiveCharts.Wpf;
 using System.Runtime.CompilerServices;
 using HtmlAgilityPack;
 using System.Windows.Controls.Primitives;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using LiveCharts.Helpers;
 using System.Windows.Markup;
-using static MODBUS_RTU.ComboBoxItemsGenerator;
 using PrintDialog = System.Windows.Controls.PrintDialog;
 
 namespace RalroMex
@@ -33,12 +28,6 @@ namespace RalroMex
     /// </summary>
     public partial class MainWindow : Window
     {
-        struct SensorDataField
-        {
-            public Label Label;
-            public EditTextBox tBox;
-        }
-
         private void DisplayUnitsAndFormula() //display gases formulas and units on sensor control buttons and chart control
         {
             if (device.Sensors[0].IsEnabled)

@@ -476,7 +476,23 @@ namespace RalroMex
             Grid_SensorDataFields.ColumnDefinitions.Add(ColDef_SensorData_6);
             Grid_SensorDataFields.ColumnDefinitions.Add(ColDef_SensorData_7);
 
-            // Выпадающие списки
+            // Выпадающие списки: пункты по номерам значений регистров (SensorType, SensorUnits, разрядность, gain_arr)
+            foreach (string item in new[] { "Не сконфигурирован", "Электрохимический", "Термокондуктометрический", "Фотоионизационный", "Кислородный", "Инфракрасный MIPEX", "Инфракрасный CUBIC", "Инфракрасный DYNAMENT" })
+                Cbox_SensorType.Items.Add(new ComboBoxItem { Content = item });
+            foreach (string item in new[] { "-", "%об.д.", "ppm", "ppb", "мг/м3", "%НКПР" })
+            {
+                Cbox_SensorUnitsMeas.Items.Add(new ComboBoxItem { Content = item });
+                Cbox_SensorUnitsView.Items.Add(new ComboBoxItem { Content = item });
+            }
+            foreach (string item in new[] { "0", "0.0", "0.00", "0.000" })
+            {
+                Cbox_SensorDiscrMeas.Items.Add(new ComboBoxItem { Content = item });
+                Cbox_SensorDiscrView.Items.Add(new ComboBoxItem { Content = item });
+            }
+            foreach (ushort gain in gain_arr)
+                Cbox_SensorGain.Items.Add(new ComboBoxItem { Content = gain.ToString() });
+            Cbox_AutoCorr.Items.Add(new ComboBoxItem { Content = "Выкл." });
+            Cbox_AutoCorr.Items.Add(new ComboBoxItem { Content = "Вкл." });
             Cbox_SensorType.SelectionChanged += Cbox_SelectionChanged;
             Cbox_SensorUnitsMeas.SelectionChanged += Cbox_SelectionChanged;
             Cbox_SensorUnitsView.SelectionChanged += Cbox_SelectionChanged;

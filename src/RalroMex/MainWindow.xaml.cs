@@ -4,8 +4,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using IXRIVIO_426;
+using static RalroMex.IXRIVIO_426;
 using RalroMex.classes;
+using RalroMex.Properties;
 using System.Collections.Generic;
 using System.Management;
 using System.Runtime.CompilerServices;
@@ -15,7 +16,7 @@ using HtmlAgilityPack;
 
 namespace RalroMex
 {
-    public partial class MainWindow : Window, IComponentConnector
+    public partial class MainWindow : Window
     {
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -152,6 +153,83 @@ namespace RalroMex
             });
         }
 
+        /// <summary>
+        /// Имена COM-портов USB-устройств с заданным VID (через WMI)
+        /// </summary>
+        private List<string> GetComPortNames(string vid)
+        {
+            List<string> names = new List<string>();
+            try
+            {
+                // Класс устройств "Порты (COM и LPT)"
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE ClassGuid=\"{4d36e978-e325-11ce-bfc1-08002be10318}\""))
+                {
+                    foreach (ManagementObject obj in searcher.Get())
+                    {
+                        string deviceId = obj["DeviceID"]?.ToString() ?? "";
+                        string caption = obj["Caption"]?.ToString() ?? "";
+                        ComPort port = new ComPort
+                        {
+                            name = System.Text.RegularExpressions.Regex.Match(caption, @"\((COM\d+)\)").Groups[1].Value,
+                            vid = System.Text.RegularExpressions.Regex.Match(deviceId, vidPattern).Groups[1].Value,
+                            pid = System.Text.RegularExpressions.Regex.Match(deviceId, pidPattern).Groups[1].Value,
+                            description = caption
+                        };
+                        if (port.vid == vid && port.name != "")
+                            names.Add(port.name);
+                    }
+                }
+            }
+            catch { }
+            return names;
+        }
+
+        /// <summary>
+        /// Чтение имени адаптера выбранного порта
+        /// </summary>
+        private void GetAdapterName()
+        {
+            TextBlock_AdapterName.Text = "";
+            if (Cbox_ports.SelectedIndex <= 0) return; // не выбран или ДЕМО
+            string port = Cbox_ports.SelectedItem.ToString();
+            Thread_GetAdapterName = new Thread(() =>
+            {
+                AdapterName = "";
+                if (Communication.OpenPort(port, baudRate, parity, dataBits, stopBits) == 0)
+                {
+                    device.GetAdapterName(ref AdapterName);
+                    Communication.ClosePort();
+                }
+                Dispatcher.Invoke(() => { TextBlock_AdapterName.Text = AdapterName; });
+            });
+            Thread_GetAdapterName.Start();
+        }
+
+        private void Cbox_ports_DropDownOpened(object sender, EventArgs e)
+        {
+            if (Thread_FindComPorts != null && Thread_FindComPorts.IsAlive) return;
+            Thread_FindComPorts = new Thread(FindComPorts);
+            Thread_FindComPorts.Start();
+        }
+
+        private void Cbox_ports_DropDownClosed(object sender, EventArgs e)
+        {
+            GetAdapterName();
+        }
+
+        private void Btn_ChangeAdapterName_Click(object sender, RoutedEventArgs e)
+        {
+            if (Cbox_ports.SelectedIndex <= 0) return;
+            portName = Cbox_ports.SelectedItem.ToString();
+            if (ParameterValue.Change(AdapterName, "Имя адаптера"))
+                GetAdapterName();
+        }
+
+        private void TextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ((TextBox)sender).Clear();
+        }
+
         private void Border_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
@@ -271,7 +349,7 @@ namespace RalroMex
 
             SelectedSensorButton = button;
             Thread_GetDynamicValues.Abort();
-            Thread UpdateSensorSettingsMenu = new Thread(UpdateSensorSettingsMenuTask);
+            Thread UpdateSensorSettingsMenu = new Thread(usd);
             UpdateSensorSettingsMenu.Start();
         }
     }

@@ -83,6 +83,21 @@ namespace RalroMex
                 return;
             }
 
+            if (ChangePasswordMode)
+            {
+                if (MainWindow.device.ChangePassword(pass) == 0)
+                {
+                    DialogResult = true;
+                    Close();
+                }
+                else
+                {
+                    Label_IncorPswrd.Content = "Не удалось сменить пароль";
+                    Label_IncorPswrd.Visibility = Visibility.Visible;
+                }
+                return;
+            }
+
             if (MainWindow.DemoMode)
             {
                 if (pass == 1234)
@@ -98,6 +113,7 @@ namespace RalroMex
                     MainWindow.device.DynamicValues.AccessLevel = 0;
                 }
                 Close();
+                return;
             }
 
             int result = MainWindow.device.EnterPassword(pass);

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Threading;
-using IXRIVIO_426;
+using static RalroMex.IXRIVIO_426;
 using System.Windows.Media.Effects;
 using LiveCharts.Wpf;
 using Microsoft.Win32;

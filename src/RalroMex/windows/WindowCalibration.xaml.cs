@@ -109,7 +109,7 @@ namespace RalroMex
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Запретить смотреть ADC для Юзера
-            if (!(MainWindow.device.DynamicValues.AccessLevel == (int)AccessLevels.Service))
+            if (!(MainWindow.device.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._Service))
             {
                 Column_ADC_0.Width = new GridLength(0);
                 Column_ADC_1.Width = new GridLength(0);
@@ -457,7 +457,7 @@ namespace RalroMex
 
         private void Btn_CalibSpan_Click(object sender, RoutedEventArgs e)
         {
-            if (MainWindow.device.DynamicValues.AccessLevel == (int)AccessLevels.User)
+            if (MainWindow.device.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._User)
             {
                 Password pwd = new Password();
                 var point = Mouse.GetPosition(this);
@@ -466,7 +466,7 @@ namespace RalroMex
                 pwd.Top = nexPoint.Y;
                 pwd.ShowDialog();
 
-                if (pg.DynamicValues.AccessLevel == (int)AccessLevels.User) return;
+                if (pg.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._User) return;
             }
             if (MessageBox.Show("Перед корректировкой диапазона убедитесь, что подаете газ указанной концентрации. Продолжить?",
                 "Корректировка диапазона", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)

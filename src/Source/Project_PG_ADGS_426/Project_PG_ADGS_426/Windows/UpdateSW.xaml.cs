@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using RalroMex.classes;
+using RalroMex.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -12,8 +12,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 
-using LiveCharts;
-using LiveCharts.Wpf;
 
 namespace RalroMex
 {
