@@ -59,6 +59,7 @@ namespace RalroMex
             }
             else if (MainWindow.device.SetBattery(green, red) == 0)
             {
+                MainWindow.device.DeviceInfo.BatteryLevels = (ushort)(green << 8 | red);
                 Label_Result.Foreground = (System.Windows.Media.Brush)this.FindResource("Theme.DetailsColorGreen");
                 Label_Result.Content = "Записано";
                 TBox_green_orig = TBox_green.Text;

@@ -584,7 +584,7 @@ namespace RalroMex
                 if (temp.Length < 11) { readSW.Close(); return false; }
 
                 int dataLen = Convert.ToInt16(temp.Substring(1, 2), 16);
-                int offset_address = Convert.ToInt16(temp.Substring(3, 4), 16);
+                int offset_address = Convert.ToUInt16(temp.Substring(3, 4), 16);
 
                 if ((offset_address + upper_address) >= maxlen) { readSW.Close(); return false; }
 

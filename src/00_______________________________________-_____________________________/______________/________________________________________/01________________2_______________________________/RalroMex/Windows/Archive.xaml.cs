@@ -146,6 +146,7 @@ namespace RalroMex
             Label_PeriodDelta4.Content = ("Период Δ " + pg.Sensors[3].GasFormula + ", c");
             Label_PeriodDelta5.Content = ("Период Δ " + pg.Sensors[4].GasFormula + ", c");
             Label_PeriodDelta6.Content = ("Период Δ " + pg.Sensors[5].GasFormula + ", c");
+            TBox_Period.Text = pg.DeviceInfo.Period.ToString();
             string format = MainWindow.GetStringFormat((byte)pg.Sensors[0].Registers.discr_view);
             for (int i = 0; i < 6; i++)
             {
