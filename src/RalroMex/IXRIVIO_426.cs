@@ -260,12 +260,7 @@ namespace RalroMex
             Demo_DynamicRegs.UnixTime = (uint)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             DynamicValues = Demo_DynamicRegs;
             DynamicValues.AccessLevel = (ushort)accessLevel;
-            Sensors[0].Registers.Concentration = DynamicValues.Concentration_1;
-            Sensors[1].Registers.Concentration = DynamicValues.Concentration_2;
-            Sensors[2].Registers.Concentration = DynamicValues.Concentration_3;
-            Sensors[3].Registers.Concentration = DynamicValues.Concentration_4;
-            Sensors[4].Registers.Concentration = DynamicValues.Concentration_5;
-            Sensors[5].Registers.Concentration = DynamicValues.Concentration_6;
+            CopyDynamicValues();
             Sensors[0].IsEnabled = true;
             Sensors[1].IsEnabled = true;
             Sensors[2].IsEnabled = true;

@@ -71,6 +71,7 @@ namespace RalroMex.Tests
 
             Assert.Equal((ushort)AccessLevels._Service, device.DynamicValues.AccessLevel);
             Assert.Equal(0.07f, BitConverter.ToSingle(BitConverter.GetBytes(device.Sensors[1].Registers.Concentration), 0));
+            Assert.Equal(-150, device.Sensors[0].Registers.adc);
             Assert.Equal("C3H8", device.Sensors[1].GasFormula);
             Assert.Equal("%НКПР", device.Sensors[0].UnitsView);
             Assert.False(device.Sensors[5].IsEnabled);

@@ -546,7 +546,15 @@ namespace RalroMex
             CastingHelper.Swap32(ref DynamicValues.Concentration_6);
             CastingHelper.Swap32(ref DynamicValues.UnixTime);
 
+            CopyDynamicValues();
+            return ERR_NONE;
+        }
 
+        /// <summary>
+        /// Динамические значения - в регистры сенсоров и информацию о приборе
+        /// </summary>
+        private void CopyDynamicValues()
+        {
             Sensors[ 0].Registers.Concentration = DynamicValues.Concentration_1;
             Sensors[ 1].Registers.Concentration = DynamicValues.Concentration_2;
             Sensors[ 2].Registers.Concentration = DynamicValues.Concentration_3;
@@ -562,8 +570,6 @@ namespace RalroMex
             Sensors[5].Registers.adc = DynamicValues.ADC_6;
             DeviceInfo.TimeSet = DynamicValues.UnixTime;
             DeviceInfo.Status = DynamicValues.Status;
-
-            return ERR_NONE;
         }
 
 
