@@ -81,7 +81,7 @@ namespace RalroMex.classes
                         Thread.Sleep(50);
                     } while (Port.BytesToRead != received);
                     Buffer = new byte[received];
-                    Port.Read(Buffer, 0, received);
+                    if (received > 0) Port.Read(Buffer, 0, received);
                     Buffer_str = Encoding.ASCII.GetString(Buffer);
                     return received > 0 ? IXRIVIO_426.ERR_NONE : IXRIVIO_426.ERR_NO_RESPONSE;
                 }
