@@ -208,8 +208,8 @@ namespace RalroMex
 
             Grid_BlackOut.Visibility = Visibility.Hidden;
             Thread_GetDynamicValues.Abort();
-            Thread thread_calibrate = new Thread(GetDynamicValues);
-            thread_calibrate.Start();
+            Thread_GetDynamicValues = new Thread(GetDynamicValues);
+            Thread_GetDynamicValues.Start();
         }
 
         public static string GetContent(string url)

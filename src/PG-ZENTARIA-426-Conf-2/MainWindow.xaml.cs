@@ -189,6 +189,7 @@ namespace RalroMex
 		/// </summary>
 		private void SetAccessLevel(IXRIVIO_426.AccessLevels level)
 		{
+			if (level < IXRIVIO_426.AccessLevels._Service) FactoryModeOn = false;
 			accessLevel = FactoryModeOn ? IXRIVIO_426.AccessLevels._Factory : level;
 			switch (accessLevel)
 			{

@@ -58,6 +58,7 @@ namespace RalroMex
 
             Button button2 = new Button();
             button.Style = (Style)FindResource("ButtonStyle_SelectedChannel");
+            SelectedSensorButton = button;
             switch (button.Name)
             {
                 case "Btn_Channel_1":

@@ -245,6 +245,7 @@ namespace RalroMex
 
         private void Btn_OpenWebPage_Click(object sender, RoutedEventArgs e)
         {
+            System.Diagnostics.Process.Start(URL_ZENTARIA);
         }
 
         private void Btn_close_Click(object sender, RoutedEventArgs e)

@@ -68,8 +68,8 @@ namespace RalroMex
             }
             CBox_Bias.SelectedIndex = 0;
 
-            Reg_LMP1 = MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP1;
-            Reg_LMP2 = MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP2;
+            Reg_LMP1 = MainWindow.SelectedSensor.Registers.LMP1;
+            Reg_LMP2 = MainWindow.SelectedSensor.Registers.LMP2;
 
             TBox_Result1.Text = "LMP1 = 0x" + string.Format("{0:X4}", Reg_LMP1);
             TBox_Result2.Text = "LMP2 = 0x" + string.Format("{0:X4}", Reg_LMP2);
@@ -227,8 +227,8 @@ namespace RalroMex
         {
             if (MainWindow.DemoMode)
             {
-                MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP1 = Reg_LMP1;
-                MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP2 = Reg_LMP2;
+                MainWindow.SelectedSensor.Registers.LMP1 = Reg_LMP1;
+                MainWindow.SelectedSensor.Registers.LMP2 = Reg_LMP2;
 
                 TBox_Result1_orig = TBox_Result1.Text;
                 TBox_Result2_orig = TBox_Result2.Text;
@@ -246,7 +246,7 @@ namespace RalroMex
             {
                 if (MainWindow.device.WriteLMP1(MainWindow.SelectedSensorNumber, Reg_LMP1) == 0)
                 {
-                    MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP1 = Reg_LMP1;
+                    MainWindow.SelectedSensor.Registers.LMP1 = Reg_LMP1;
 
                     TBox_Result1_orig = TBox_Result1.Text;
 
@@ -257,7 +257,7 @@ namespace RalroMex
 
                     if (MainWindow.device.WriteLMP2(MainWindow.SelectedSensorNumber, Reg_LMP2) == 0)
                     {
-                        MainWindow.device.Sensors[(int)MainWindow.SelectedSensorNumber].Registers.LMP2 = Reg_LMP2;
+                        MainWindow.SelectedSensor.Registers.LMP2 = Reg_LMP2;
 
                         TBox_Result2_orig = TBox_Result2.Text;
 

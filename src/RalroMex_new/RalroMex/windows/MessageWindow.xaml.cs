@@ -33,17 +33,17 @@ namespace RalroMex
 
         private void Btn_Yes_Click(object sender, RoutedEventArgs e)
         {
-
+            Close();
         }
 
         private void Btn_No_Click(object sender, RoutedEventArgs e)
         {
-
+            Close();
         }
 
         private void Btn_Cancel_Click(object sender, RoutedEventArgs e)
         {
-
+            Close();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
