@@ -233,6 +233,58 @@ namespace RalroMex
                 return false;
             }
         }
+
+        /// <summary>
+        /// Чтение записей из файла CSV, сохранённого SaveCSV
+        /// </summary>
+        /// <param name="fileName">имя файла</param>
+        /// <param name="resultMessage">Сообщение о результате чтения</param>
+        public bool ReadCSV(String fileName, out string resultMessage)
+        {
+            try
+            {
+                string[] lines = File.ReadAllLines(fileName, Encoding.Default);
+                List<int> channels = new List<int>(); // каналы, концентрации которых есть в таблице
+                int row = 0;
+                for (; row < lines.Length && !lines[row].StartsWith("Номер;Событие;"); row++)
+                {
+                    string[] cells = lines[row].Split(';');
+                    if (cells[0].StartsWith("Сенсор ") && cells[1] != "--")
+                        channels.Add(cells[0][7] - '1');
+                }
+                if (row == lines.Length)
+                {
+                    resultMessage = $"В файле {fileName} нет таблицы архива";
+                    return false;
+                }
+                List<ArchiveRecord> records = new List<ArchiveRecord>();
+                while (++row < lines.Length)
+                {
+                    if (lines[row] == "") continue;
+                    string[] cells = lines[row].Split(';');
+                    string[] conc = new string[6];
+                    for (int i = 0; i < channels.Count; i++)
+                        conc[channels[i]] = cells[4 + i];
+                    int n = 4 + channels.Count;
+                    records.Add(new ArchiveRecord
+                    {
+                        ID = cells[0], Event = cells[1], DateTime = cells[2], Status = cells[3],
+                        Ch_1_Concentration = conc[0], Ch_2_Concentration = conc[1], Ch_3_Concentration = conc[2],
+                        Ch_4_Concentration = conc[3], Ch_5_Concentration = conc[4], Ch_6_Concentration = conc[5],
+                        Charge = cells[n], Temperature = cells[n + 1], Pressure = cells[n + 2]
+                    });
+                }
+                recordsList.Clear();
+                recordsList.AddRange(records);
+                resultMessage = "Архив считан из файла";
+                return true;
+            }
+            catch (Exception ex)
+            {
+                resultMessage = $"Не удалось считать файл: \r{ex.Message}";
+                return false;
+            }
+        }
      private static UInt32 FloatToUint32(float val_float)
         {
             return BitConverter.ToUInt32(BitConverter.GetBytes(val_float), 0);

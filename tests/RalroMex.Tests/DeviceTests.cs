@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using RalroMex.classes;
 using Xunit;
@@ -218,6 +219,32 @@ namespace RalroMex.Tests
             Assert.Contains("CH4, %НКПР;Заряд аккумулятора", csv);
             Assert.Contains("29;PD;01.01.2024 10:28:00;-;12.9;80;23;101.32", csv);
         }
+
+        [Fact]
+        public void OpenSavedCsv()
+        {
+            device.Read_DeviceInfo();
+            for (int n = 0; n < 6; n++) device.Read_Sensor((SensorNumber)n);
+            device.Archive_GetRecordsList();
+            device.Archive_Read(3);
+            while (device.Archive_ReadingInProcess()) Thread.Sleep(100);
+            string[] rows = device.Archive_GetRecordsList().Select(Row).ToArray();
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "Сенсор 1:;CH4;%НКПР\r1;PD;01.01.2024 10:20:00;-;12.1;80;23;101.32\r");
+
+            Assert.False(device.ReadCSV(file, out string message));
+            Assert.Equal(rows, device.Archive_GetRecordsList().Select(Row));
+            File.Delete(file);
+            Assert.True(device.SaveCSV(file, out message));
+            device.Archive_ClearRecordsList();
+            Assert.True(device.ReadCSV(file, out message));
+            File.Delete(file);
+            Assert.Equal(rows, device.Archive_GetRecordsList().Select(Row));
+            Assert.Null(device.Archive_GetRecordsList()[0].Ch_6_Concentration);
+        }
+
+        static string Row(ArchiveRecord r) => string.Join(";", r.ID, r.Event, r.DateTime, r.Status, r.Ch_1_Concentration, r.Ch_2_Concentration,
+            r.Ch_3_Concentration, r.Ch_4_Concentration, r.Ch_5_Concentration, r.Charge, r.Temperature, r.Pressure);
 
         [Fact]
         public void AdapterName()

@@ -689,7 +689,7 @@ namespace RalroMex
                     {
                         float tmp = (TextBoxes_Tempr[i].Text == "") ? 0 : float.Parse(TextBoxes_Tempr[i].Text.Replace('.', ','));
                         tmp *= 10.0f;
-                        TableArr[iMass++] = (ushort)tmp;
+                        TableArr[iMass++] = (ushort)(short)tmp;
                         tmp = (TextBoxes_CoefA[i].Text == "") ? 0 : float.Parse(TextBoxes_CoefA[i].Text.Replace('.', ','));
                         if (tmp > 30.0f)
                         {
@@ -704,7 +704,7 @@ namespace RalroMex
                             return;
                         }
                         tmp *= 1000.0f;
-                        TableArr[iMass++] = (ushort)tmp;
+                        TableArr[iMass++] = (ushort)(short)tmp;
                     }
                 }
             }

@@ -297,10 +297,12 @@ namespace RalroMex
 
             if (openCsvFile.ShowDialog() == true)
             {
-                string[] test = File.ReadAllLines(openCsvFile.FileName);
+                string str;
+                if (!pg.ReadCSV(openCsvFile.FileName, out str))
+                    MessageBox.Show(str, "", MessageBoxButton.OK, MessageBoxImage.Error);
 
                 RefreshItemsSource();
-                AddToLog("Архив считан из файла");
+                AddToLog(str);
             }
         }
 
@@ -567,7 +569,7 @@ namespace RalroMex
                         Thread.Sleep(200);
                         this.Dispatcher.Invoke(new System.Action(() =>
                         {
-                            ProgressBar_Connecting.Value = ((pg.Archive_GetBytesReceived() * 100) / bytesCountExpected);
+                            ProgressBar_Connecting.Value = ((pg.Archive_GetBytesReceived() * 100) / Math.Max(bytesCountExpected, 1));
                         }));
                     }
                 }
