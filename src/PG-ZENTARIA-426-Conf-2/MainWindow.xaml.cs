@@ -36,7 +36,8 @@ namespace RalroMex
 						Grid_DeviceInfo.IsEnabled = false;
 						Grid_SensorData.IsEnabled = false;
 						Grid_Buttons.IsEnabled = false;
-						Grid_Status.IsEnabled = false;
+						Grid_ServiceModeOn.IsEnabled = false;
+						Btn_UpdateSW.IsEnabled = false;
 						Label_ProgStatus.Content = "Нет подключения";
 						Label_ProgStatus.Style = (Style)FindResource("LabelStatus");
 						// текстовое поле адреса устройства
@@ -105,6 +106,8 @@ namespace RalroMex
 						Grid_DeviceInfo.IsEnabled = true;
 						Grid_SensorData.IsEnabled = true;
 						Grid_Buttons.IsEnabled = true;
+						Grid_ServiceModeOn.IsEnabled = true;
+						Btn_UpdateSW.IsEnabled = true;
 						Label_ProgStatus.Content = "Устройство подключено";
 						Label_ProgStatus.Style = (Style)FindResource("LabelStatus");
 						// выпадающий список постов
