@@ -257,6 +257,7 @@ namespace RalroMex
                     resultMessage = $"В файле {fileName} нет таблицы архива";
                     return false;
                 }
+                int n = 4 + channels.Count; // столбец заряда: после номера, события, даты, статуса и концентраций
                 List<ArchiveRecord> records = new List<ArchiveRecord>();
                 while (++row < lines.Length)
                 {
@@ -265,7 +266,6 @@ namespace RalroMex
                     string[] conc = new string[6];
                     for (int i = 0; i < channels.Count; i++)
                         conc[channels[i]] = cells[4 + i];
-                    int n = 4 + channels.Count;
                     records.Add(new ArchiveRecord
                     {
                         ID = cells[0], Event = cells[1], DateTime = cells[2], Status = cells[3],
