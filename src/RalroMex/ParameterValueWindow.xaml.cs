@@ -165,15 +165,27 @@ namespace RalroMex
             {
                 Result = 0;
                 int maxSize = 512;
-                System.IO.FileStream file = new System.IO.FileStream(fileName, System.IO.FileMode.Open);
+                System.IO.FileStream file = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 
                 long size = file.Length;
                 if (size < 3000000)
                 {
-                    if (!Communication.Port.IsOpen) Communication.Port.Open();
-                    Communication.Port.Write("AT+OTA\r\n");
-                    Thread.Sleep(1000);
-                    string receiveString = Communication.Port.ReadLine();
+                    string receiveString;
+                    try
+                    {
+                        if (!Communication.Port.IsOpen) Communication.Port.Open();
+                        Communication.Port.Write("AT+OTA\r\n");
+                        Thread.Sleep(1000);
+                        receiveString = Communication.Port.ReadLine();
+                    }
+                    catch (Exception)
+                    {
+                        Result = 3;
+                        file.Close();
+                        Communication.Port.Close();
+                        this.Dispatcher.Invoke(new Action(() => { ProgChipComplete(); }));
+                        return;
+                    }
                     if (receiveString.IndexOf("ERROR") >= 0)
                     {
                         Result = 3;
@@ -247,6 +259,7 @@ namespace RalroMex
                         }
                         catch (Exception)
                         {
+                            Result = 5;
                             Communication.Port.Close();
                             this.Dispatcher.Invoke(new Action(() => { ProgChipComplete(); }));
                         }

@@ -54,5 +54,14 @@ namespace RalroMex.Tests
             Assert.False(Parse(out data, ":100000000C945C000C946E000C946E000C946E00CA", ":048000005555555528", ":00000001FF"));
             Assert.False(Parse(out data, ":020000020800F4", ":0400000055555555A8", ":00000001FF"));
         }
+
+        [Fact]
+        public void MalformedOrMissingFileIsRefused()
+        {
+            // неверные hex-цифры, данных меньше заявленной длины, файла нет
+            Assert.False(Parse(out List<byte> data, ":10000000ZZ945C000C946E000C946E000C946E00CA", ":00000001FF"));
+            Assert.False(Parse(out data, ":100000000C945C00", ":00000001FF"));
+            Assert.False(new HEXFile(Path.Combine(Path.GetTempPath(), "missing-sens.hex")).GetHexFromFile(new List<byte>(), 0x8000));
+        }
     }
 }

@@ -91,7 +91,7 @@ namespace RalroMex
                     {
                         try
                         {
-                            file = new FileStream(oDiag.FileName, FileMode.Open);
+                            file = new FileStream(oDiag.FileName, FileMode.Open, FileAccess.Read);
                         }
                         catch (System.Exception ex)
                         {
@@ -132,11 +132,25 @@ namespace RalroMex
                 {
                     Result = 0;
                     byte[] data = { 0x01, 0x06, 0x00, 0x09, 0x07, 0xAE, 0xDA, 0x44 };
-                    if (!port.IsOpen) port.Open();
-                    port.Write(data, 0, data.Length);
-                        Thread.Sleep(200);
+                    string ans;
+                    try
+                    {
+                        if (!port.IsOpen) port.Open();
+                        port.Write(data, 0, data.Length);
+                            Thread.Sleep(200);
 
-                    string ans = port.ReadLine();
+                        ans = port.ReadLine();
+                    }
+                    catch (Exception)
+                    {
+                        Result = 3;
+                        file.Close();
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            ProgChipComplete();
+                        });
+                        return;
+                    }
                     if (ans.IndexOf("ERROR") >= 0)
                     {
                         Result = 3;
@@ -158,13 +172,13 @@ namespace RalroMex
                             break;
                         }
 
-                        if (!port.IsOpen) port.Open();
-                        blocks[readSize] = CalcCRC8(blocks, readSize);
-                        port.Write(blocks, 0, readSize + 1);
-                        size -= readSize;
-
                         try
                         {
+                            if (!port.IsOpen) port.Open();
+                            blocks[readSize] = CalcCRC8(blocks, readSize);
+                            port.Write(blocks, 0, readSize + 1);
+                            size -= readSize;
+
                             ans = port.ReadLine();
                             while (ans.IndexOf("CRC") >= 0)
                             {
@@ -212,7 +226,7 @@ namespace RalroMex
                         }
                         port.Close();
                     }
-                    catch (Exception) { }
+                    catch (Exception) { Result = 5; }
                 }
                 else
                 {
@@ -461,7 +475,16 @@ namespace RalroMex
                             {
                                 port.Write(data_bytes, index, dataSize);
                                 ans = port.ReadLine();
-                            } catch { }
+                            }
+                            catch
+                            {
+                                Result = 4;
+                                this.Dispatcher.Invoke(() =>
+                                {
+                                    ProgChipComplete();
+                                });
+                                return;
+                            }
 
                             if (ans.Contains("OK")) index += dataSize;
                             else if (ans.StartsWith("ERROR"))
@@ -484,7 +507,7 @@ namespace RalroMex
                             Thread.Sleep(200);
                             ans = port.ReadLine();
                         }
-                        catch { }
+                        catch { ans = "ERROR"; }
                         if (ans.StartsWith("ERROR"))
                         {
                             Result = 5;
@@ -574,50 +597,60 @@ namespace RalroMex
 
         public bool GetHexFromFile(List<byte> data, UInt16 maxlen)
         {
-            StreamReader readSW = new StreamReader(fileName);
-            int upper_address = 0;
-
-            while (!readSW.EndOfStream)
+            StreamReader readSW = null;
+            try
             {
-                string temp = readSW.ReadLine();
+                readSW = new StreamReader(fileName);
+                int upper_address = 0;
 
-                if (temp.Length < 11) { readSW.Close(); return false; }
-
-                int dataLen = Convert.ToInt16(temp.Substring(1, 2), 16);
-                int offset_address = Convert.ToUInt16(temp.Substring(3, 4), 16);
-
-                if ((offset_address + upper_address) >= maxlen) { readSW.Close(); return false; }
-
-                int mode = Convert.ToInt16(temp.Substring(7, 2), 16);
-                switch (mode)
+                while (!readSW.EndOfStream)
                 {
-                    case 0:
-                        for (int i = 0; i < dataLen; i++)
-                        {
-                            byte temp_data = (byte)Convert.ToInt16(temp.Substring(9 + (i * 2), 2), 16);
-                            if(temp_data != 0xFF) max_addr = (UInt16)(offset_address + i + 1);
-                            data.Add(temp_data);
-                        }
-                        break;
-                    case 0x01:
-                        readSW.Close();
-                        return true;
-                    case 0x02:
-                        upper_address = ((Convert.ToInt16(temp.Substring(9, 2), 16) << 8) + Convert.ToInt16(temp.Substring(11, 2), 16)) << 4;
-                        break;
-                    case 0x03:
-                        break;
-                    case 0x04:
-                        break;
-                    case 0x05:
-                        break;
-                    default:
-                        readSW.Close();
-                        return false;
+                    string temp = readSW.ReadLine();
+
+                    if (temp.Length < 11) { readSW.Close(); return false; }
+
+                    int dataLen = Convert.ToInt16(temp.Substring(1, 2), 16);
+                    int offset_address = Convert.ToUInt16(temp.Substring(3, 4), 16);
+
+                    if ((offset_address + upper_address) >= maxlen) { readSW.Close(); return false; }
+
+                    int mode = Convert.ToInt16(temp.Substring(7, 2), 16);
+                    switch (mode)
+                    {
+                        case 0:
+                            for (int i = 0; i < dataLen; i++)
+                            {
+                                byte temp_data = (byte)Convert.ToInt16(temp.Substring(9 + (i * 2), 2), 16);
+                                if(temp_data != 0xFF) max_addr = (UInt16)(offset_address + i + 1);
+                                data.Add(temp_data);
+                            }
+                            break;
+                        case 0x01:
+                            readSW.Close();
+                            return true;
+                        case 0x02:
+                            upper_address = ((Convert.ToInt16(temp.Substring(9, 2), 16) << 8) + Convert.ToInt16(temp.Substring(11, 2), 16)) << 4;
+                            break;
+                        case 0x03:
+                            break;
+                        case 0x04:
+                            break;
+                        case 0x05:
+                            break;
+                        default:
+                            readSW.Close();
+                            return false;
+                    }
                 }
+                readSW.Close();
+                return true;
             }
-            readSW.Close();
-            return true;
+            catch (Exception)
+            {
+                // файла нет или строка не в формате HEX
+                readSW?.Close();
+                return false;
+            }
         }
 
         private string ConvertByteToStringHex(byte value)
