@@ -53,7 +53,7 @@ namespace RalroMex
                 MessageBox.Show(ex.Message);
                 return;
             }
-            if (red > green)
+            if (red > green || green > 100)
             {
                 MessageBox.Show("Проверьте значения");
             }

@@ -51,6 +51,7 @@ namespace RalroMex
 
         private void Btn_close_Click(object sender, RoutedEventArgs e)
         {
+            TimerUpdate.Stop();
             try
             {
                 Thread_GetDynamicValues.Abort();
@@ -350,6 +351,7 @@ namespace RalroMex
 
         private void Btn_CalibZero_Click(object sender, RoutedEventArgs e)
         {
+            if (Thread_Calibration.IsAlive) return;
             if (MessageBox.Show("Перед корректировкой нуля убедитесь, что НЕ подаете газ. Продолжить?",
                "Корректировка нуля", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
@@ -421,6 +423,8 @@ namespace RalroMex
                         Label_Processing.Visibility = Visibility.Hidden;
                         DisplayCalibConcentration();
                     }));
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
                     return;
                 }
             }
@@ -457,6 +461,7 @@ namespace RalroMex
 
         private void Btn_CalibSpan_Click(object sender, RoutedEventArgs e)
         {
+            if (Thread_Calibration.IsAlive) return;
             if (MainWindow.device.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._User)
             {
                 Password pwd = new Password();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -194,19 +195,14 @@ namespace RalroMex
         // Закрыть окно
         private void Btn_close_Click(object sender, RoutedEventArgs e)
         {
-            if (Thread_WiteCoefTable != null && Thread_ReadCoefTable != null)
+            try
             {
-                if (Thread_WiteCoefTable.IsAlive || Thread_ReadCoefTable.IsAlive)
-                {
-                    try
-                    {
-                        Thread_WiteCoefTable.Abort();
-                        Thread_ReadCoefTable.Abort();
-                    }
-                    catch
-                    {
-                    }
-                }
+                Thread_WiteCoefTable?.Abort();
+                Thread_ReadCoefTable?.Abort();
+                Thread_ReadAll?.Abort();
+            }
+            catch
+            {
             }
             this.Close();
         }
@@ -426,6 +422,11 @@ namespace RalroMex
                 System.Windows.MessageBox.Show(ex.Message);
                 return;
             }
+            if ((tableToOpen.LinearCoefTable?.Length ?? 0) < 40 || (tableToOpen.CorrTempTable?.Length ?? 0) < 60)
+            {
+                System.Windows.MessageBox.Show("Неподдерживаемый формат файла");
+                return;
+            }
 
             DisplayData(ref tableToOpen);
             CheckParamsChangedLinear();
@@ -562,15 +563,17 @@ namespace RalroMex
         private void WriteCoefTable()
         {
             int err = 0;
+            IXRIVIO_426.SensorNumber sensorNumber = SelectedSensorNumber;
+            ushort[] tableArr = TableArr;
             if (Linear)
             {
-                err = pg.Write_LinCoef(SelectedSensorNumber, ref TableArr);
-                if (err == 0) err = pg.Read_LinCoef(SelectedSensorNumber);
+                err = pg.Write_LinCoef(sensorNumber, ref tableArr);
+                if (err == 0) err = pg.Read_LinCoef(sensorNumber);
             }
             else
             {
-                err = pg.Write_CorrCoef(SelectedSensorNumber, ref TableArr);
-                if (err == 0) err = pg.Read_CorrCoef(SelectedSensorNumber);
+                err = pg.Write_CorrCoef(sensorNumber, ref tableArr);
+                if (err == 0) err = pg.Read_CorrCoef(sensorNumber);
             }
             Dispatcher.Invoke(() =>
             {
@@ -593,8 +596,9 @@ namespace RalroMex
         private void ReadCoefTable()
         {
             int err = 0;
-            err = pg.Read_LinCoef(SelectedSensorNumber);
-            err = pg.Read_CorrCoef(SelectedSensorNumber);
+            IXRIVIO_426.SensorNumber sensorNumber = SelectedSensorNumber;
+            err = pg.Read_LinCoef(sensorNumber);
+            if (err == 0) err = pg.Read_CorrCoef(sensorNumber);
             Dispatcher.Invoke(() =>
             {
                 if (err == 0)
@@ -667,10 +671,15 @@ namespace RalroMex
                     int iMass = 0;
                     for (int i = 0; i < TextBoxes_Conc.Length; i++)
                     {
-                        float tmp = (TextBoxes_Conc[i].Text == "") ? 0 : float.Parse(TextBoxes_Conc[i].Text.Replace('.', ','));
+                        float tmp = (TextBoxes_Conc[i].Text == "") ? 0 : float.Parse(TextBoxes_Conc[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
+                        if (tmp > 655.35f)
+                        {
+                            System.Windows.MessageBox.Show("Значение концентрации не должно превышать 655.35");
+                            return;
+                        }
                         tmp *= 100.0f;
                         TableArr[iMass++] = (ushort)tmp;
-                        tmp = (TextBoxes_Coef[i].Text == "") ? 0 : float.Parse(TextBoxes_Coef[i].Text.Replace('.', ','));
+                        tmp = (TextBoxes_Coef[i].Text == "") ? 0 : float.Parse(TextBoxes_Coef[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
                         if (tmp < 0 || (tmp > 0 && tmp < 0.1f) || tmp > 10.0f)
                         {
                             System.Windows.MessageBox.Show("Значение коэффициентов должно быть от 0.1 до 10.");
@@ -687,17 +696,17 @@ namespace RalroMex
                     int iMass = 0;
                     for (int i = 0; i < TextBoxes_Tempr.Length; i++)
                     {
-                        float tmp = (TextBoxes_Tempr[i].Text == "") ? 0 : float.Parse(TextBoxes_Tempr[i].Text.Replace('.', ','));
+                        float tmp = (TextBoxes_Tempr[i].Text == "") ? 0 : float.Parse(TextBoxes_Tempr[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
                         tmp *= 10.0f;
                         TableArr[iMass++] = (ushort)(short)tmp;
-                        tmp = (TextBoxes_CoefA[i].Text == "") ? 0 : float.Parse(TextBoxes_CoefA[i].Text.Replace('.', ','));
+                        tmp = (TextBoxes_CoefA[i].Text == "") ? 0 : float.Parse(TextBoxes_CoefA[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
                         if (tmp > 30.0f)
                         {
                             System.Windows.MessageBox.Show("Значение коэффициентов не должно превышать 30.0");
                             return;
                         }
                         TableArr[iMass++] = (ushort)(tmp * 1000.0f);
-                        tmp = (TextBoxes_CoefB[i].Text == "") ? 0 : float.Parse(TextBoxes_CoefB[i].Text.Replace('.', ','));
+                        tmp = (TextBoxes_CoefB[i].Text == "") ? 0 : float.Parse(TextBoxes_CoefB[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
                         if (tmp > 30.0f || tmp < -30.0f)
                         {
                             System.Windows.MessageBox.Show("Значение коэффициентов не должно превышать 30.0");

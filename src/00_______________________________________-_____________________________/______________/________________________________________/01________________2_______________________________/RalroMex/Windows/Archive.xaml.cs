@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -191,19 +192,19 @@ namespace RalroMex
             {
                 if (dateToFilter.SelectedDate != null)//Задаём фильтр "С" и "ДО"
                 {
-                    predicate = (object x) => (DateTime.Parse(((IXRIVIO_426.ArchiveRecord)(x)).DateTime) <= dateToFilter.SelectedDate.Value.AddDays(1))
-                         && (DateTime.Parse(((IXRIVIO_426.ArchiveRecord)(x)).DateTime) >= dateFromFilter.SelectedDate);
+                    predicate = (object x) => (DateTime.ParseExact(((IXRIVIO_426.ArchiveRecord)(x)).DateTime, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) <= dateToFilter.SelectedDate.Value.AddDays(1))
+                         && (DateTime.ParseExact(((IXRIVIO_426.ArchiveRecord)(x)).DateTime, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) >= dateFromFilter.SelectedDate);
                 }
                 else//Задаём фильтр "С", но не задаём фильтр "ДО"
                 {
-                    predicate = (object x) => (DateTime.Parse(((IXRIVIO_426.ArchiveRecord)(x)).DateTime) >= dateFromFilter.SelectedDate);//"С" и без "ДО"
+                    predicate = (object x) => (DateTime.ParseExact(((IXRIVIO_426.ArchiveRecord)(x)).DateTime, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) >= dateFromFilter.SelectedDate);//"С" и без "ДО"
                 }
             }
             else
             {
                 if (dateToFilter.SelectedDate != null)//Задаём фильтр "ДО", но не задаём фильтр "С"
                 {
-                    predicate = (object x) => (DateTime.Parse(((IXRIVIO_426.ArchiveRecord)(x)).DateTime) <= dateToFilter.SelectedDate.Value.AddDays(1));//без "С" и "ДО"
+                    predicate = (object x) => (DateTime.ParseExact(((IXRIVIO_426.ArchiveRecord)(x)).DateTime, "dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) <= dateToFilter.SelectedDate.Value.AddDays(1));//без "С" и "ДО"
                 }
                 else//ни "С", ни "ДО" не задаём
                 {
@@ -262,7 +263,7 @@ namespace RalroMex
                 Filter = ".pdf|*.pdf"
             };
 
-            if (dlg.ShowDialog() == false)//Выбор места сохранения
+            if (this.Dispatcher.Invoke(() => dlg.ShowDialog(this)) == false)//Выбор места сохранения
             {
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
@@ -349,7 +350,10 @@ namespace RalroMex
                 myThread.Start();
             }
             else
+            {
+                Label_Reading.Visibility = Visibility.Hidden;
                 MessageBox.Show("Данные для сохранения отсутствуют\nСчитайте архив", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
             #endregion
         }
 
@@ -506,10 +510,6 @@ namespace RalroMex
         private void ReadArchive()
         {
             uint countRec = ArchiveCountRec;
-            #region Количество записей, доступное для считывания
-            ushort NewRec = (pg.DeviceInfo.NewRecords > pg.DeviceInfo.LastRecNumber) ? (ushort)pg.DeviceInfo.LastRecNumber : pg.DeviceInfo.NewRecords;
-            ushort AllRec = (pg.DeviceInfo.CountRecord > pg.DeviceInfo.LastRecNumber) ? (ushort)pg.DeviceInfo.LastRecNumber : pg.DeviceInfo.CountRecord;
-            #endregion
 
             this.Dispatcher.Invoke(new System.Action(() =>
             {
@@ -534,6 +534,10 @@ namespace RalroMex
             }
             else
             {
+                #region Количество записей, доступное для считывания
+                ushort NewRec = (pg.DeviceInfo.NewRecords > pg.DeviceInfo.LastRecNumber) ? (ushort)pg.DeviceInfo.LastRecNumber : pg.DeviceInfo.NewRecords;
+                ushort AllRec = (pg.DeviceInfo.CountRecord > pg.DeviceInfo.LastRecNumber) ? (ushort)pg.DeviceInfo.LastRecNumber : pg.DeviceInfo.CountRecord;
+                #endregion
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
                     Label_LastRecNum.Content = pg.DeviceInfo.LastRecNumber.ToString();
@@ -735,24 +739,32 @@ namespace RalroMex
         private void Btn_WriteSettings_Click(object sender, RoutedEventArgs e)
         {
             int err;
-            err = (pg.Archive_WritePeriod(Convert.ToUInt16(TBox_Period.Text)));
-            if (err != 0)
+            try
             {
-                MessageBox.Show("Не удалось записать настройки");
-                return;
-            }
-            else
-            {
-                period = Convert.ToUInt16(TBox_Period.Text);
-            }
-
-            for (int i = 0; i < 6; i++)
-            {
-                if (pg.Sensors[i].IsEnabled)
+                err = (pg.Archive_WritePeriod(Convert.ToUInt16(TBox_Period.Text)));
+                if (err != 0)
                 {
-                    deltas[i] = Convert.ToSingle(TBoxes_Delta[i].Text.Replace('.', ','));
-                    deltaPeriods[i] = Convert.ToUInt16(TBoxes_DeltaPeriod[i].Text);
+                    MessageBox.Show("Не удалось записать настройки");
+                    return;
                 }
+                else
+                {
+                    period = Convert.ToUInt16(TBox_Period.Text);
+                }
+
+                for (int i = 0; i < 6; i++)
+                {
+                    if (pg.Sensors[i].IsEnabled)
+                    {
+                        deltas[i] = Convert.ToSingle(TBoxes_Delta[i].Text.Replace(',', '.'), CultureInfo.InvariantCulture);
+                        deltaPeriods[i] = Convert.ToUInt16(TBoxes_DeltaPeriod[i].Text);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
             }
 
             Thread myThread = new Thread(new ThreadStart(WriteSettings));
@@ -800,9 +812,11 @@ namespace RalroMex
             {
                 if (pg.Sensors[i].IsEnabled)
                 {
-                    err = pg.Read_Sensor((IXRIVIO_426.SensorNumber)i);
-                    if (err != 0)
+                    int errRead = pg.Read_Sensor((IXRIVIO_426.SensorNumber)i);
+                    if (errRead != 0)
                     {
+                        if (err == 0)
+                            err = errRead;
                         break;
                     }
                 }
