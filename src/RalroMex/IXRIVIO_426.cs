@@ -223,7 +223,7 @@ namespace RalroMex
             }
             try
             {
-                File.AppendAllLines(fileName, TableRows, Encoding.Default);
+                File.WriteAllLines(fileName, TableRows, Encoding.Default);
                 resultMessage = $"Файл {fileName} сохранён";
                 return true;
             }

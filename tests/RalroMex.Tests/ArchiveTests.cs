@@ -100,6 +100,11 @@ namespace RalroMex.Tests
                 Assert.True(pdf.NumberOfPages >= 3);
             }
             File.Delete(file);
+
+            // папки нет: ошибка в потоке сохранения не роняет программу, а остаётся для вызывающего
+            device.Archive_SavePdf(Path.Combine(file, "archive_test.pdf"));
+            while (device.Archive_SavePdfInProcess()) Thread.Sleep(100);
+            Assert.IsType<DirectoryNotFoundException>(device.SavePdfError);
         }
     }
 }

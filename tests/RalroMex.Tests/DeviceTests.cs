@@ -74,6 +74,15 @@ namespace RalroMex.Tests
             Assert.Equal(426000777u, device.DeviceInfo.SN);
             Assert.Equal(1710000000u, device.DeviceInfo.VerifDate);
             Assert.Equal(120, device.DeviceInfo.Period);
+
+            // адрес не меняется: регистры снова закрыты на запись, бит новых значений сброшен
+            Communication.ModbusRTU.WriteRegister(122, 0x0800);
+            device.Read_DynamicValues();
+            Assert.Equal(ERR_NONE, device.WriteDeviceSettings(device.DeviceInfo));
+            Assert.Equal(ERR_NONE, Communication.ModbusRTU.ReadRegister(9, out ushort cmd));
+            Assert.Equal(0, cmd);
+            Assert.Equal(ERR_NONE, Communication.ModbusRTU.ReadRegister(122, out ushort bits));
+            Assert.Equal(0, bits);
         }
 
         [Fact]
@@ -197,6 +206,10 @@ namespace RalroMex.Tests
             Assert.Equal("23", first.Temperature);
             Assert.Equal("101.32", first.Pressure);
             Assert.Equal("30", records[9].ID);
+
+            device.ReadArchiveAsync(10).Wait();
+            Assert.Equal(400, device.Archive_GetBytesReceived());
+            Assert.Equal(10, device.Archive_GetRecordsList().Count);
         }
 
         [Fact]
@@ -211,9 +224,11 @@ namespace RalroMex.Tests
             File.Delete(file);
 
             Assert.True(device.SaveCSV(file, out string message));
+            Assert.True(device.SaveCSV(file, out message)); // поверх существующего файла
 
             string csv = File.ReadAllText(file, System.Text.Encoding.Default);
             File.Delete(file);
+            Assert.Equal(csv.IndexOf("Номер;Событие;"), csv.LastIndexOf("Номер;Событие;"));
             Assert.Contains("Серийный номер: 426123456", csv);
             Assert.Contains("Сенсор 1:;CH4;%НКПР;100;10;20;50;01/01/2024;", csv.Replace('.', '/'));
             Assert.Contains("CH4, %НКПР;Заряд аккумулятора", csv);

@@ -29,6 +29,10 @@ namespace RalroMex
 			{
 				return false;
 			}
+			finally
+			{
+				client.Dispose();
+			}
 
 			// Check is need to update
 			if (downloadString.Contains("IXRIVIO_426_Main "))
@@ -94,6 +98,7 @@ namespace RalroMex
 		{
 			if (readArchiveInProcess) return;
 			recCounterTrue = 0;
+			recordsList.Clear();
 			int err = ArchiveReadRecords((ushort)countRec);
 			if (err != 0)
 			{
@@ -101,7 +106,6 @@ namespace RalroMex
 			}
 			readArchiveInProcess = true;
 			Thread.Sleep(800);
-			receiveArchiveBytes();
 			await Task.Run(() =>
 			{
 				receiveArchiveBytes();
@@ -299,6 +303,7 @@ namespace RalroMex
 			string dateTime = dateTime_ru;
 			string TableCircuitDate = TableCircuitDate_ru;
 			string TableCircuitName = TableCircuitName_ru;
+			FileStream stream = null;
 			try
 			{
 				float FontSize = 7.0F;
@@ -308,7 +313,7 @@ namespace RalroMex
 				Font baseFontRed_forComments = new Font(baseFont1, FontSize, Font.BOLD, BaseColor.RED);
 				Font baseFontBlack_signature = new Font(baseFont1, 5f, Font.BOLD, BaseColor.BLACK);
 				Document document = new Document(PageSize.A4, 60f, 15f, 15f, 15f);
-				PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(filename, FileMode.Create));
+				PdfWriter writer = PdfWriter.GetInstance(document, stream = new FileStream(filename, FileMode.Create));
 				Paragraph paragraph1 = new Paragraph("");
 				((Phrase)(object)paragraph1).SetLeading(0f, 0f);
 				paragraph1.Alignment = 0;
@@ -511,13 +516,15 @@ namespace RalroMex
 			}
 			catch (Exception e)
 			{
+				stream?.Close();
+				SavePdfError = e;
 				SavingPdfInProcess = false;
-				throw new Exception(e.Message);
 			}
 		}
 		public void Archive_SavePdf(string filename)
 		{
 			SavingPdfInProcess = true;
+			SavePdfError = null;
 			recNum = 0;
 			Thread thread = new Thread(() => CreatePdf(filename));
 			thread.Start();

@@ -68,6 +68,7 @@ namespace RalroMex
         private bool ENG;
         private int recNum;
         private bool SavingPdfInProcess;
+        public Exception SavePdfError; // ошибка последнего сохранения PDF, null - файл сохранён
         private List<ArchiveRecord> recordsList;
 
         // ------------------------------------------------
@@ -363,15 +364,13 @@ namespace RalroMex
                 return err;
             }
 
-            if (settings.MB_addr == MB_ADDR)
+            if (settings.MB_addr != MB_ADDR)
             {
-                return ERR_NONE;
-            }
-
-            err = ModbusRTU.WriteRegister(RegAddr_MbAddr, settings.MB_addr);
-            if (err == ERR_NONE)
-            {
-                MB_ADDR = (byte)settings.MB_addr;
+                err = ModbusRTU.WriteRegister(RegAddr_MbAddr, settings.MB_addr);
+                if (err == ERR_NONE)
+                {
+                    MB_ADDR = (byte)settings.MB_addr;
+                }
             }
             ClearNewRegValuesBit();
             LockRegisters();
@@ -648,6 +647,9 @@ namespace RalroMex
                 case SensorUnits.PPM:
                     sensor.UnitsView = "ppm";
                     break;
+                case SensorUnits.PPB:
+                    sensor.UnitsView = "ppb";
+                    break;
                 case SensorUnits.MGM:
                     sensor.UnitsView = "мг/м3";
                     break;
@@ -666,6 +668,9 @@ namespace RalroMex
                     break;
                 case SensorUnits.PPM:
                     sensor.UnitsMeas = "ppm";
+                    break;
+                case SensorUnits.PPB:
+                    sensor.UnitsMeas = "ppb";
                     break;
                 case SensorUnits.MGM:
                     sensor.UnitsMeas = "мг/м3";
@@ -690,6 +695,10 @@ namespace RalroMex
                 case SensorUnits.PPM:
                     str_rus = "ppm";
                     str_en = "ppm";
+                    break;
+                case SensorUnits.PPB:
+                    str_rus = "ppb";
+                    str_en = "ppb";
                     break;
                 case SensorUnits.MGM:
                     str_rus = "мг/м3";
@@ -741,6 +750,11 @@ namespace RalroMex
             if (err != 0)
                 return err;
             err = ModbusRTU.WriteRegister(RegAddr_Cmd, CmdReg);
+            if (err != 0)
+            {
+                LockRegisters();
+                return err;
+            }
             
             //Читаю Cmd_register - ждём окончания калибровки и выводим результат
             ushort cmdReg_state;
@@ -753,11 +767,15 @@ namespace RalroMex
                 Thread.Sleep(100);
                 time += 100;
                 if (time > 2000)
+                {
+                    LockRegisters();
                     return ERR_CALIB_TIMEOUT;
+                }
             }
 
             if ((cmdReg_state & 0xC000) == 0)
             {
+                LockRegisters();
                 return ERR_UNKNOWN;
             }
 
@@ -796,6 +814,11 @@ namespace RalroMex
                 return err;
 
             err = ModbusRTU.WriteRegister(RegAddr_Cmd, CmdReg);
+            if (err != 0)
+            {
+                LockRegisters();
+                return err;
+            }
            
             //Читаю Cmd_register - ждём окончания калибровки и выводим результат
             ushort cmdReg_state = CalibRangeInProcess;
@@ -809,11 +832,15 @@ namespace RalroMex
                 Thread.Sleep(100);
                 time += 100;
                 if (time > 2000)
+                {
+                    LockRegisters();
                     return ERR_CALIB_TIMEOUT;
+                }
             }
 
             if ((cmdReg_state & 0xc000) == 0)
             {
+                LockRegisters();
                 return ERR_UNKNOWN;
             }
 
