@@ -287,6 +287,8 @@ namespace RalroMex
                 {
                     Label_Reading.Visibility = Visibility.Collapsed;
                     ProgressBar_Connecting.Visibility = Visibility.Collapsed;
+                    if (pg.SavePdfError != null)
+                        MessageBox.Show(pg.SavePdfError.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
                 }));
             }
         }
