@@ -9,9 +9,11 @@ using System.Windows.Media;
 
 namespace RalroMex
 {
-    internal class MovingChart
+    internal class MovingChart : INotifyPropertyChanged
     {
         double _lastLecture;
+        int _lecture; // номер последнего перехода показания: прежние переходы прекращаются
+        readonly object lectureLock = new object();
 
         readonly double xMin = 0.0;
         readonly double xMax = 60.0;
@@ -72,17 +74,23 @@ namespace RalroMex
         void SetLecture(int nChart)
         {
             double target = Series[nChart].Values.Cast<ObservableValue>().Last().Value;
-            double step = (target - _lastLecture) / 4;
+            double step;
+            int lecture;
+            lock (lectureLock)
+            {
+                step = (target - _lastLecture) / 4;
+                lecture = ++_lecture;
+            }
 
             System.Threading.Tasks.Task.Run(() =>
             {
                 for (int k = 0; k < 4; k++)
                 {
                     System.Threading.Thread.Sleep(100);
-                    LastLecture += step;
+                    lock (lectureLock) if (lecture == _lecture) LastLecture += step;
                 }
 
-                LastLecture = target;
+                lock (lectureLock) if (lecture == _lecture) LastLecture = target;
             });
         }
 
