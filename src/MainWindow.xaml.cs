@@ -114,12 +114,22 @@ namespace RalroMex
             catch (System.Exception)
             {
                 MessageBox.Show("Проверьте значения!");
+                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                {
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
+                }
                 return;
             }
 
             if (regsToWrite_deviceInfo.ManufDate > regsToWrite_deviceInfo.VerifDate)
             {
                 MessageBox.Show("Дата поверки не должна быть ранее даты изготовления!");
+                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                {
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
+                }
             }
             else
             {
@@ -129,6 +139,11 @@ namespace RalroMex
                     Label_ProgStatus.Style = (Style)FindResource("LabelStatus");
 
                     RemoveSelectionDeviceInfo();
+                    if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                    {
+                        Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                        Thread_GetDynamicValues.Start();
+                    }
                 }
                 else
                 {
@@ -441,6 +456,8 @@ namespace RalroMex
             {
                 if (accessLevel == IXRIVIO_426.AccessLevels._User)
                 {
+                    Thread_GetDynamicValues.Abort();
+
                     Password window = new Password();
                     Point ptLoc = Mouse.GetPosition(this);
                     Point ptScreen = PointToScreen(ptLoc);

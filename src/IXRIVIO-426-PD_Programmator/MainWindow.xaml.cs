@@ -189,7 +189,7 @@ namespace RalroMex
                 catch (Exception x)
                 {
                     MessageBox.Show(x.Message);
-                    return;
+                    error = true;
                 }
             }
 
@@ -202,7 +202,7 @@ namespace RalroMex
                 ProgressBar_Connecting.Visibility = Visibility.Hidden;
                 Grid_BlackOut.Visibility = Visibility.Hidden;
             });
-            if (ResumeReadDynamicThread)
+            if (ResumeReadDynamicThread || error)
             {
                 ResumeReadDynamicThread = false;
                 Thread_GetDynamicValues = new Thread(GetDynamicValues);
@@ -297,7 +297,11 @@ namespace RalroMex
             };
             sDiag.FileOk += SaveConfig;
             sDiag.FileName = device.DeviceInfo.SN.ToString() + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
-            sDiag.ShowDialog();
+            if (sDiag.ShowDialog() != true && Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+            {
+                Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                Thread_GetDynamicValues.Start();
+            }
         }
 
         /// <summary>
@@ -390,6 +394,11 @@ namespace RalroMex
             sDiag.FileOk += SaveSensorConfig;
             sDiag.FileName = device.DeviceInfo.SN.ToString() + "_Sensor_" + SelectedSensor.GasFormula + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
             sDiag.ShowDialog();
+            if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+            {
+                Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                Thread_GetDynamicValues.Start();
+            }
         }
 
         /// <summary>
@@ -652,7 +661,14 @@ namespace RalroMex
             }
 
             if (device.DynamicValues.BAT_Percent < minCharge)
+            {
                 MessageBox.Show("Заряд аккумулятора должен быть не менее " + minCharge.ToString() + "% для обновления ПО.");
+                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                {
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
+                }
+            }
             else
             {
                 bool configSaved = false;
@@ -675,7 +691,7 @@ namespace RalroMex
                 //Save configuration in a readout folder
                 if (Directory.Exists(folder))
                 {
-                    file_name = @"Config\" + device.DeviceInfo.SN.ToString() + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
+                    file_name = folder + "\\" + device.DeviceInfo.SN.ToString() + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
 
                     ResumeReadDynamicThread = false;
                     if ((sender as Button).Name == "Btn_Update_SW_Warning")
@@ -1013,6 +1029,11 @@ namespace RalroMex
                 {
                     device.ResetDevice();
                 }
+            }
+            if (DeviceIsConnected && Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+            {
+                Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                Thread_GetDynamicValues.Start();
             }
         }
     }

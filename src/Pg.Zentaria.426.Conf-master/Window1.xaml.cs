@@ -287,7 +287,7 @@ Label_LineVisible_6.Content = "--";
         }
         public static double Uint32ToDouble(uint val_32)
         {
-            return BitConverter.ToDouble(BitConverter.GetBytes(val_32), 0);
+            return BitConverter.ToSingle(BitConverter.GetBytes(val_32), 0);
         }
         public static uint FloatToUint32(float val_float)
         {

@@ -553,7 +553,7 @@ namespace RalroMex
             WireTextBox(TBox_WarmUpTime, TBox_PreviewKeyDown, true);
             WireTextBox(TBox_Delta, TBox_PreviewKeyDown, true);
             WireTextBox(TBox_DeltaPeriod, TBox_PreviewKeyDown, true);
-            WireTextBox(TBox_CalibPeriod, null, true);
+            WireTextBox(TBox_CalibPeriod, TBox_PreviewKeyDown, true);
             WireTextBox(TBox_CalibDate, TBox_PreviewKeyDown, true);
             WireTextBox(TBox_Ex, TBox_PreviewKeyDown, true);
 

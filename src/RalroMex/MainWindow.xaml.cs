@@ -144,7 +144,7 @@ namespace RalroMex
                     }
                 }
 
-                if (Cbox_ports.Items.Count == 0)
+                if (Cbox_ports.Items.Count == 1) // только ДЕМО
                 {
                     portName = null;
                     Label_ProgStatus.Content = NoPortsAvailable_str;
@@ -192,8 +192,10 @@ namespace RalroMex
             TextBlock_AdapterName.Text = "";
             if (Cbox_ports.SelectedIndex <= 0) return; // не выбран или ДЕМО
             string port = Cbox_ports.SelectedItem.ToString();
+            Thread findComPorts = Thread_FindComPorts;
             Thread_GetAdapterName = new Thread(() =>
             {
+                if (findComPorts != null) findComPorts.Join(); // порт занят, пока идёт поиск портов
                 AdapterName = "";
                 if (Communication.OpenPort(port, baudRate, parity, dataBits, stopBits) == 0)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -266,21 +267,21 @@ namespace RalroMex
                 //Дискретность измерения концентрации
                 regsToWrite.discr_meas = (ushort)Cbox_SensorDiscrMeas.SelectedIndex;
                 //калибр. концентрация
-                regsToWrite.calibConc = FloatToUint32(Convert.ToSingle(TBox_CalibConc.Text.Replace('.', ',')));
+                regsToWrite.calibConc = FloatToUint32(Convert.ToSingle(TBox_CalibConc.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Диапазон измерений
-                regsToWrite.Range = FloatToUint32(Convert.ToSingle(TBox_Range.Text.Replace('.', ',')));
+                regsToWrite.Range = FloatToUint32(Convert.ToSingle(TBox_Range.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Зона нечувствительности
-                regsToWrite.DeadZone = FloatToUint32(Convert.ToSingle(TBox_DeadZone.Text.Replace('.', ',')));
+                regsToWrite.DeadZone = FloatToUint32(Convert.ToSingle(TBox_DeadZone.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Мол. масса
-                regsToWrite.MolarMass = FloatToUint32(Convert.ToSingle(TBox_MolarMass.Text.Replace('.', ',')));
+                regsToWrite.MolarMass = FloatToUint32(Convert.ToSingle(TBox_MolarMass.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Пороги срабатывания сигализации
-                regsToWrite.Limit_1 = FloatToUint32(Convert.ToSingle(TBox_Limit_1.Text.Replace('.', ',')));
-                regsToWrite.Limit_2 = FloatToUint32(Convert.ToSingle(TBox_Limit_2.Text.Replace('.', ',')));
-                regsToWrite.Limit_3 = FloatToUint32(Convert.ToSingle(TBox_Limit_3.Text.Replace('.', ',')));
+                regsToWrite.Limit_1 = FloatToUint32(Convert.ToSingle(TBox_Limit_1.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
+                regsToWrite.Limit_2 = FloatToUint32(Convert.ToSingle(TBox_Limit_2.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
+                regsToWrite.Limit_3 = FloatToUint32(Convert.ToSingle(TBox_Limit_3.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Гистерезис порогов сигнализации
-                regsToWrite.Hysteresis_1 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_1.Text.Replace('.', ',')));
-                regsToWrite.Hysteresis_2 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_2.Text.Replace('.', ',')));
-                regsToWrite.Hysteresis_3 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_3.Text.Replace('.', ',')));
+                regsToWrite.Hysteresis_1 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_1.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
+                regsToWrite.Hysteresis_2 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_2.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
+                regsToWrite.Hysteresis_3 = FloatToUint32(Convert.ToSingle(TBox_Hysteresis_3.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //Настройки сигнализации
                 regsToWrite.Signaling_1 = UInt16.Parse(TBox_Alarm_1.Text.Remove(0, 2), System.Globalization.NumberStyles.HexNumber);
                 regsToWrite.Signaling_2 = UInt16.Parse(TBox_Alarm_2.Text.Remove(0, 2), System.Globalization.NumberStyles.HexNumber);
@@ -292,7 +293,7 @@ namespace RalroMex
                 //Период дельта корректировки
                 regsToWrite.DeltaPeriod = Convert.ToUInt16(TBox_DeltaPeriod.Text);
                 //Время экспозиции
-                regsToWrite.ex = FloatToUint32(Convert.ToSingle(TBox_Ex.Text.Replace('.', ',')));
+                regsToWrite.ex = FloatToUint32(Convert.ToSingle(TBox_Ex.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 //LMP
                 regsToWrite.LMP1 = SelectedSensor.Registers.LMP1;
                 regsToWrite.LMP2 = SelectedSensor.Registers.LMP2;
@@ -300,10 +301,19 @@ namespace RalroMex
                 regsToWrite.Mes_PID = Convert.ToUInt16(TBox_MesPID.Text);
                 regsToWrite.Per_PID = Convert.ToUInt16(TBox_PerPID.Text);
                 regsToWrite.TH_TC = Convert.ToUInt16(TBox_TH_TC.Text);
-                regsToWrite.Delta = FloatToUint32(Convert.ToSingle(TBox_Delta.Text.Replace('.', ',')));
+                regsToWrite.Delta = FloatToUint32(Convert.ToSingle(TBox_Delta.Text.Replace(',', '.'), CultureInfo.InvariantCulture));
                 regsToWrite.CalibDate = (uint)DateTime.Parse(TBox_CalibDate.Text).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             }
-            catch (Exception) { System.Windows.MessageBox.Show("Проверьте значения параметров!"); return; }
+            catch (Exception)
+            {
+                System.Windows.MessageBox.Show("Проверьте значения параметров!");
+                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                {
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
+                }
+                return;
+            }
 
             if (DemoMode)
             {
@@ -338,6 +348,11 @@ namespace RalroMex
                 DisplayUnitsAndFormula();
                 UpdateSelectedSensorData();
                 RemoveSelection();
+                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+                {
+                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                    Thread_GetDynamicValues.Start();
+                }
                 return;
             }
 
