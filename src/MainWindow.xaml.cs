@@ -114,22 +114,14 @@ namespace RalroMex
             catch (System.Exception)
             {
                 MessageBox.Show("Проверьте значения!");
-                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                {
-                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                    Thread_GetDynamicValues.Start();
-                }
+                ResumeGetDynamicValues();
                 return;
             }
 
             if (regsToWrite_deviceInfo.ManufDate > regsToWrite_deviceInfo.VerifDate)
             {
                 MessageBox.Show("Дата поверки не должна быть ранее даты изготовления!");
-                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                {
-                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                    Thread_GetDynamicValues.Start();
-                }
+                ResumeGetDynamicValues();
             }
             else
             {
@@ -139,11 +131,7 @@ namespace RalroMex
                     Label_ProgStatus.Style = (Style)FindResource("LabelStatus");
 
                     RemoveSelectionDeviceInfo();
-                    if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                    {
-                        Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                        Thread_GetDynamicValues.Start();
-                    }
+                    ResumeGetDynamicValues();
                 }
                 else
                 {

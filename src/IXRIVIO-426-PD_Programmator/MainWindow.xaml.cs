@@ -297,11 +297,7 @@ namespace RalroMex
             };
             sDiag.FileOk += SaveConfig;
             sDiag.FileName = device.DeviceInfo.SN.ToString() + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
-            if (sDiag.ShowDialog() != true && Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-            {
-                Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                Thread_GetDynamicValues.Start();
-            }
+            if (sDiag.ShowDialog() != true) ResumeGetDynamicValues();
         }
 
         /// <summary>
@@ -394,11 +390,7 @@ namespace RalroMex
             sDiag.FileOk += SaveSensorConfig;
             sDiag.FileName = device.DeviceInfo.SN.ToString() + "_Sensor_" + SelectedSensor.GasFormula + "_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm") + ".cfxml";
             sDiag.ShowDialog();
-            if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-            {
-                Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                Thread_GetDynamicValues.Start();
-            }
+            ResumeGetDynamicValues();
         }
 
         /// <summary>
@@ -663,11 +655,7 @@ namespace RalroMex
             if (device.DynamicValues.BAT_Percent < minCharge)
             {
                 MessageBox.Show("Заряд аккумулятора должен быть не менее " + minCharge.ToString() + "% для обновления ПО.");
-                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                {
-                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                    Thread_GetDynamicValues.Start();
-                }
+                ResumeGetDynamicValues();
             }
             else
             {
@@ -1030,11 +1018,7 @@ namespace RalroMex
                     device.ResetDevice();
                 }
             }
-            if (DeviceIsConnected && Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-            {
-                Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                Thread_GetDynamicValues.Start();
-            }
+            if (DeviceIsConnected) ResumeGetDynamicValues();
         }
     }
 }

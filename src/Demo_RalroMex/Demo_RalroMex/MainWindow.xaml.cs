@@ -307,11 +307,7 @@ namespace RalroMex
             catch (Exception)
             {
                 System.Windows.MessageBox.Show("Проверьте значения параметров!");
-                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                {
-                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                    Thread_GetDynamicValues.Start();
-                }
+                ResumeGetDynamicValues();
                 return;
             }
 
@@ -348,11 +344,7 @@ namespace RalroMex
                 DisplayUnitsAndFormula();
                 UpdateSelectedSensorData();
                 RemoveSelection();
-                if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
-                {
-                    Thread_GetDynamicValues = new Thread(GetDynamicValues);
-                    Thread_GetDynamicValues.Start();
-                }
+                ResumeGetDynamicValues();
                 return;
             }
 
@@ -513,6 +505,15 @@ namespace RalroMex
                 Grid_BlackOut.Visibility = Visibility.Hidden;
                 TextBlock_Reading.Text = "";
             }));
+            if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
+            {
+                Thread_GetDynamicValues = new Thread(GetDynamicValues);
+                Thread_GetDynamicValues.Start();
+            }
+        }
+        // Возобновить опрос, остановленный перед диалогом или записью, как в конце usd()
+        private void ResumeGetDynamicValues()
+        {
             if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)
             {
                 Thread_GetDynamicValues = new Thread(GetDynamicValues);
