@@ -180,11 +180,7 @@ namespace RalroMex
                     }
                     catch (Exception)
                     {
-                        Result = 3;
-                        file.Close();
-                        Communication.Port.Close();
-                        this.Dispatcher.Invoke(new Action(() => { ProgChipComplete(); }));
-                        return;
+                        receiveString = "ERROR"; // нет ответа на AT+OTA - как ответ ERROR
                     }
                     if (receiveString.IndexOf("ERROR") >= 0)
                     {
