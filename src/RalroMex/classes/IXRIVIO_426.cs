@@ -1,571 +1,712 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using System.ComponentModel;
 using System.Text;
-using System.IO.Ports;
-using System.Threading;
-using System.Net;
-using System.Windows;
-using iTextSharp.text.pdf;
-using iTextSharp.text;
+using System.Data;
 using System.IO;
-using System.Threading.Tasks;
-using System.Runtime.InteropServices;
+using System.Windows;
+using System.IO.Ports;
+using System.Runtime.Remoting.Messaging;
+using HtmlAgilityPack;
+using LiveCharts;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 
 namespace RalroMex
 {
-	public partial class IXRIVIO_426
-	{
-		public bool CheckUpdates()
-		{
-			WebClient client = new WebClient();
-			// Download Config.txt
-			string downloadString;
-			try
-			{
-				downloadString = client.DownloadString("http://update.example:8112/Config.txt");
-			}
-			catch
-			{
-				return false;
-			}
-			finally
-			{
-				client.Dispose();
-			}
+    /// <summary>
+    /// Class describes device PG ZENTARIA 426
+    /// </summary>
+    public partial class IXRIVIO_426
+    {
+        // Static part: values of registers address
+        private static readonly UInt16 RegAddr_DeviceInfo = 0; //Start address of registers with information about device
+        private static readonly UInt16 RegAddr_DynRegs = 100;  //Start address of registers with dynamic values
+        private static readonly UInt16 RegAddr_Sensor_1 = 200; //Start address of sensors config registers
+        
+        public static readonly UInt16 RegAddr_Delta = 250; // delta pressure
+        public static readonly UInt16 RegAddr_DeltaPeriod = 252; // period of measurement del. pressure
+        
+        private static readonly UInt16 RegAddr_Linear_1 = 2000; //Start address of table of sensor coefs for linearization 
+        private static readonly UInt16 RegAddr_Corr_1 = 2040;   //Start address of table of sensor coefs for correction
+        
+        //static values device info static registers 
+        public static readonly UInt16 RegAddr_SN = 1;
+        public static readonly UInt16 RegAddr_MbAddr = 7;
+        public static readonly UInt16 RegAddr_Cmd = 9;
+        public static readonly UInt16 RegAddr_DateMake = 12;
+        public static readonly UInt16 RegAddr_PswrdAdmin = 14;
+        public static readonly UInt16 RegAddr_PswrdService = 15;
+        public static readonly UInt16 RegAddr_Switchable = 18;
+        public static readonly UInt16 RegAddr_Time = 19;
+        public static readonly UInt16 RegAddr_VerifDate = 21;
+        public static readonly UInt16 RegAddr_LastRec = 23;
+        public static readonly UInt16 RegAddr_StartRec = 25;
+        public static readonly UInt16 RegAddr_CountRec = 26;
+        public static readonly UInt16 RegAddr_Period = 27;
+        public static readonly UInt16 RegAddr_NewRec = 28;
+        public static readonly UInt16 RegAddr_AccessLevelPassword = 29;
+        public static readonly UInt16 RegAddr_BatLevels = 30;
+        public static readonly UInt16 RegAddr_VerifPeriod = 31;
+        
+						
+	public static readonly UInt16 RegAddr_BitState = 122;
 
-			// Check is need to update
-			if (downloadString.Contains("IXRIVIO_426_Main "))
-			{
-				try
-				{
-					int index1 = downloadString.IndexOf("IXRIVIO_426_Sens ");
-					string updateVersionStrMain = downloadString.Substring("IXRIVIO_426_Main ".Length, 6);
-					string updateVersionStrSens = downloadString.Substring(index1 + "IXRIVIO_426_Sens ".Length, 6);
+  	#region Commands definitions
+        
+        //Only write on address RegAddr_UnlockWriting
+        private static readonly UInt16 CMD_AllowWriting = 0x50FA;
+        
+        //Only write on address RegAddr_Cmd
+        private static readonly UInt16 CMD_Reset = 0x1234;
+        private static readonly UInt16 CMD_BuzzOff = 0xB0FF;
+        private static readonly UInt16 CMD_BuzzOn = 0xB5E7;
+        private static readonly UInt16 CMD_SetPassword = 0x5E7A;
+        private static readonly UInt16 CMD_CALIBRATE_ZERO = 0xC000;
+        private static readonly UInt16 CMD_CALIBRATE_RANGE = 0xC500;
+        private static readonly UInt16 CMD_UNCONTROL_CALIB = 0xCA1B;
 
-					ushort updateVersionShortMain = ushort.Parse(updateVersionStrMain.Remove(0, 2), System.Globalization.NumberStyles.HexNumber);
-					ushort updateVersionShortSens = ushort.Parse(updateVersionStrSens.Remove(0, 2), System.Globalization.NumberStyles.HexNumber);
+        private static readonly UInt16 CND_UPDI_ENABLE = 0x57AF;   // Разрешаем UPDI Интерфейс 
+        private static readonly UInt16 CND_OTA_ENABLE = 0x07AE;   //  Включение режима ОТА (OverTheAir)       
+                                                                                                                                // Разрешение работы с Ble и WiFi
 
-					old_vers_main = "v." + string.Format("{0:00}", BitConverter.GetBytes(DeviceInfo.FW_vers)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(DeviceInfo.FW_vers)[0]);
-					new_vers_main = "v." + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortMain)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortMain)[0]);
-					new_vers_sens = "v." + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortSens)[1]) + '.' + string.Format("{0:00}", BitConverter.GetBytes(updateVersionShortSens)[0]);
-					if (updateVersionShortMain > DeviceInfo.FW_vers)
-					{
-						UpdateNeeded = true;
-						return true;
-					}
-					else
-					{
-						UpdateNeeded = false;
-						return false;
-					}
-				}
-				catch (Exception)
-				{
-					UpdateNeeded = false;
-					return false;
-				}
-			}
-			else
-			{
-				UpdateNeeded = false;
-				return false;
-			}
-		}
+        private static readonly UInt16 CMD_RESET_TO_SYSTEM = 0xA11E;    // перезагрузка в OTA - bootloader 
+        private static readonly UInt16 CMD_SET_TIME = 0x5E77;
+        private static readonly UInt16 CMD_DISPLAY_REFRESH = 0x7F75;
+        private static readonly UInt16 CMD_STOP_WARM = 0x57A7;
+        private static readonly UInt16 CMD_CLEAR_OPEN_CASE_FLAG = 0xC1EA;
 
-		/////////////// Работа с архивом
-
-		public int Archive_Read(uint countRec)
-		{
-			if (readArchiveInProcess) return -6;
-			recCounterTrue = 0;
-			recordsList.Clear();
-
-			int err = ArchiveReadRecords((ushort)countRec);
-			if (err != 0)
-			{
-				return err;
-			}
-			readArchiveInProcess = true;
-			Thread.Sleep(500);
-
-			Thread thread = new Thread(receiveArchiveBytes);
-			thread.Start();
-			return 0;
-
-		}
-		public async Task ReadArchiveAsync(uint countRec)
-		{
-			if (readArchiveInProcess) return;
-			recCounterTrue = 0;
-			recordsList.Clear();
-			int err = ArchiveReadRecords((ushort)countRec);
-			if (err != 0)
-			{
-				return;
-			}
-			readArchiveInProcess = true;
-			Thread.Sleep(800);
-			await Task.Run(() =>
-			{
-				receiveArchiveBytes();
-			});
-		}
+        private static readonly UInt16 CMD_SAVE_FACTORY = 0xFAC5;
+        private static readonly UInt16 CMD_RESET_TO_FACTORY = 0xFAC0;
 
 
-		public int Archive_GetBytesReceived()
-		{
-			return data_archive.Length;
-		}
+        private static readonly UInt16 CalibZeroInProcess = 0xC0FF;  //Status bit1 in process calibration zero
+        private static readonly UInt16 CalibRangeInProcess = 0xC5FF; //Status bit2 in process calibration range
 
-		public int Archive_NullifyNewRecCounter()
-		{
-			return classes.Communication.ModbusRTU.WriteRegister(RegAddr_NewRec, 0);
-		}
+        // Relative registers of Sensors
 
-		private void receiveArchiveBytes()
-		{
-			data_archive = new byte[0];
+        private static readonly UInt16 RegAddrRelative_LMP1 = 244;  //Lamp type
+        private static readonly UInt16 RegAddrRelative_LMP2 = 245;  //Lamp lifetime
+        private static readonly UInt16 RegAddrRelative_CalibConc = 214;
 
-			int period = 300;
-			int totalTime = 12 * 100;
+        #endregion
 
-			int timeWithoutAnswer = 0;
-			int totalBytesReceived = 0;
+        /// <summary>
+        /// Class for decoding of archive events
+        /// </summary>
+        [Serializable]
+        public class ArchiveRecord
+        {
+            [DisplayName("№ п/п")]
+            public string ID { get; set; }
+            [DisplayName("Размер")]
+            public string RecSize { get; set; }
+            [DisplayName("Событие")]
+            public string Event { get; set; }
+            [DisplayName("Дата и время")]
+            public string DateTime { get; set; }
+            [DisplayName("Статус")]
+            public string Status { get; set; }
+            [DisplayName("1")]
+            public string Ch_1_Concentration { get; set; }
+            [DisplayName("2")]
+            public string Ch_2_Concentration { get; set; }
+            [DisplayName("3")]
+            public string Ch_3_Concentration { get; set; }
+            [DisplayName("4")]
+            public string Ch_4_Concentration { get; set; }
+            [DisplayName("5")]
+            public string Ch_5_Concentration { get; set; }
+            [DisplayName("6")]
+            public string Ch_6_Concentration { get; set; }
+            [DisplayName("Заряд, %")]
+            public string Charge { get; set; }
+            [DisplayName("Температура, °C")]
+            public string Temperature { get; set; }
+            [DisplayName("Атм. давление, кПа")]
+            public string Pressure { get; set; }
+        }
+        public readonly static string eventsDescription = "Расшифровка кодов событий:\r" +
+            "    A1 - Порог 1\r" +
+            "    A2 - Порог 2\r" +
+            "    A3 - Порог 3\r" +
+            "    OV - Превышение\r" +
+            "    ON - Включение устройства\r" +
+            "    OF - Выключение устройства\r" +
+            "    CL - Корректировка\r" +
+            "    PD - Периодическая запись\r" +
+            "    DT - Изменение значения концентрации\r" +
+            "    CG - Была изменена конфигурация\r" +
+            "    CN - Подключено зарядное устройство\r" +
+            "    CF - Отключено зарядное устройство\r" +
+            "    CC - Зарядка завершена\r" +
+            "    25 - заряд батареи 25 %\t\r" +
+            "    ST - установлены Дата и Время\r" +
+            "    PN - включен побудитель расхода\r" +
+            "    PF - выключен побудитель расхода\r" +
+            "    P1 - Ошибка побудителя расхода: попадание воды\r" +
+            "    P2 - Ошибка побудителя расхода\r" +
+            "    P3 - Ошибка: нет связи с побудетелем расхода\r" +
+            "    P4 - Ошибка побудителя расхода: линия заблокирована\r" +
+            "    P5 - Ошибка: побудитель расхода снят\r" +
+            "    P6 - Расход нормальный\r";
+        public readonly static string statusDescription = "Расшифровка кодов статуса:\r" +
+            "    - - Работает в штатном режиме\r" +
+            "    П - Побудитель расхода включен\r" +
+            "    К - Требуется корректировка\r" +
+            "    В - Дата и время не установлены\r" +
+            "    Б - Bluetooth включен\r" +
+            "    А - Авария\r" +
+            "    Ф - Фонарь\r" +
+            "    Т - Режим без звука\r" +
+            "    О - Ошибка\r" +
+            "    Н - Насадка подключена\r" +
+            "    С - Сервисный режим\r" +
+            "    Д - Режим администрирования\r" +
+            "    W - WiFi включен\r" +
+            "    I - IRDA включен\r" +
+            "    З - внеш.пит.\r";
+    
+        /// <summary>
+        /// Запись событий в файл CSV
+        /// </summary>
+        /// <param name="fileName">имя файла</param>
+        /// <param name="resultMessage">Сообщение о результате сохранения</param>
+        public bool SaveCSV(String fileName, out string resultMessage)
+        {
+          string ConcWasNotMeasured = "--;--;--;--;--;--;--;\r";
+            string Header =
+                $"Архив сформирован {DateTime.Now} конфигуратором версии {Program.Version}\r" +
+                $"ПГ ЭРИС 414-1 Серийный номер: {DeviceInfo.SN}\r" +
+                $"Дата производства: {CastingHelper.FromUnixTimeSeconds(DeviceInfo.ManufDate):dd/MM/yyyy} Дата поверки: {CastingHelper.FromUnixTimeSeconds(DeviceInfo.VerifDate):dd/MM/yyyy}\r" +
+                $";газ;ед.изм.;диапазон;порог 1;порог 2;порог 3;дата корректировки\r";
+ 
+            for (int i = 0; i < Sensors.Length; i++)
+            {
+                if (Sensors[i].IsEnabled)
+                    Header += $"Сенсор {i + 1}:;{Sensors[i].GasFormula};{Sensors[i].UnitsView};" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Range):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_1):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_2):0}" + ";" +
+                              $"{Uint32ToFloat(Sensors[i].Registers.Limit_3):0}" + ";" +
+                              $"{CastingHelper.FromUnixTimeSeconds(Sensors[i].Registers.CalibDate).ToString("dd/MM/yyyy")};\r";
+                else
+                    Header += $"Сенсор {i + 1}:;" + ConcWasNotMeasured;
+            }
+            Header += "\r";
+ 
+            Header += eventsAndStatusDescriptionCSV;
+ 
+            String str = Header +
+                         "\rНомер;Событие;Дата и время;Статус;";
+            for (int i = 0; i < Sensors.Length; i++)
+            {
+                if (Sensors[i].IsEnabled)
+                {
+                    str += Sensors[i].GasFormula + ", " + Sensors[i].UnitsView + ";";
+                }
+            }
+            str += "Заряд аккумулятора;Температура;Давление;";
+ 
+            List<string> TableRows = new List<string> { str };
+            for (int i = 0; i < recordsList.Count; i++)
+            {
+                str = $"{recordsList[i].ID};{recordsList[i].Event};{recordsList[i].DateTime};{recordsList[i].Status}";
+                if (Sensors[0].IsEnabled) str += $";{recordsList[i].Ch_1_Concentration}";
+                if (Sensors[1].IsEnabled) str += $";{recordsList[i].Ch_2_Concentration}";
+                if (Sensors[2].IsEnabled) str += $";{recordsList[i].Ch_3_Concentration}";
+                if (Sensors[3].IsEnabled) str += $";{recordsList[i].Ch_4_Concentration}";
+                if (Sensors[4].IsEnabled) str += $";{recordsList[i].Ch_5_Concentration}";
+                if (Sensors[5].IsEnabled) str += $";{recordsList[i].Ch_6_Concentration}";
+                str += $";{recordsList[i].Charge};{recordsList[i].Temperature};{recordsList[i].Pressure:0.00}";
+                TableRows.Add(str);
+            }
+            try
+            {
+                File.WriteAllLines(fileName, TableRows, Encoding.Default);
+                resultMessage = $"Файл {fileName} сохранён";
+                return true;
+            }
+            catch (Exception ex)
+            {
+                resultMessage = $"Не удалось сохранить файл: \r{ex.Message}";
+                return false;
+            }
+        }
 
-			while (timeWithoutAnswer < totalTime)
-			{
-				while (classes.Communication.Port.BytesToRead > 0)
-				{
-					try
-					{
-						int bytesReceived = classes.Communication.Port.BytesToRead;
-						totalBytesReceived += bytesReceived;
-						byte[] newbytes = new byte[bytesReceived];
-						classes.Communication.Port.Read(newbytes, 0, bytesReceived);
-						Array.Resize(ref data_archive, data_archive.Length + bytesReceived);
-						Array.Copy(newbytes, 0, data_archive, data_archive.Length - bytesReceived, bytesReceived);
-						timeWithoutAnswer = 0;
-					}
-					catch
-					{
-						readArchiveInProcess = false;
-					}
-				}
-				Thread.Sleep(period);
-				timeWithoutAnswer += period;
-			}
-			this.ParseRecords(data_archive);
-			readArchiveInProcess = false;
-		}
+        /// <summary>
+        /// Чтение записей из файла CSV, сохранённого SaveCSV
+        /// </summary>
+        /// <param name="fileName">имя файла</param>
+        /// <param name="resultMessage">Сообщение о результате чтения</param>
+        public bool ReadCSV(String fileName, out string resultMessage)
+        {
+            try
+            {
+                string[] lines = File.ReadAllLines(fileName, Encoding.Default);
+                List<int> channels = new List<int>(); // каналы, концентрации которых есть в таблице
+                int row = 0;
+                for (; row < lines.Length && !lines[row].StartsWith("Номер;Событие;"); row++)
+                {
+                    string[] cells = lines[row].Split(';');
+                    if (cells[0].StartsWith("Сенсор ") && cells[1] != "--")
+                        channels.Add(cells[0][7] - '1');
+                }
+                if (row == lines.Length)
+                {
+                    resultMessage = $"В файле {fileName} нет таблицы архива";
+                    return false;
+                }
+                int n = 4 + channels.Count; // столбец заряда: после номера, события, даты, статуса и концентраций
+                List<ArchiveRecord> records = new List<ArchiveRecord>();
+                while (++row < lines.Length)
+                {
+                    if (lines[row] == "") continue;
+                    string[] cells = lines[row].Split(';');
+                    string[] conc = new string[6];
+                    for (int i = 0; i < channels.Count; i++)
+                        conc[channels[i]] = cells[4 + i];
+                    records.Add(new ArchiveRecord
+                    {
+                        ID = cells[0], Event = cells[1], DateTime = cells[2], Status = cells[3],
+                        Ch_1_Concentration = conc[0], Ch_2_Concentration = conc[1], Ch_3_Concentration = conc[2],
+                        Ch_4_Concentration = conc[3], Ch_5_Concentration = conc[4], Ch_6_Concentration = conc[5],
+                        Charge = cells[n], Temperature = cells[n + 1], Pressure = cells[n + 2]
+                    });
+                }
+                recordsList.Clear();
+                recordsList.AddRange(records);
+                resultMessage = "Архив считан из файла";
+                return true;
+            }
+            catch (Exception ex)
+            {
+                resultMessage = $"Не удалось считать файл: \r{ex.Message}";
+                return false;
+            }
+        }
+     private static UInt32 FloatToUint32(float val_float)
+        {
+            return BitConverter.ToUInt32(BitConverter.GetBytes(val_float), 0);
+        }
+        private static float Uint32ToFloat(UInt32 val_32)
+        {
+            return BitConverter.ToSingle(BitConverter.GetBytes(val_32), 0);
+        }
+        #region Демо
 
-		// Коды событий (EventArchive) и статуса (по битам) - как в расшифровке eventsDescription / statusDescription
-		private static readonly string[] EventCodes = { "A1", "A2", "A3", "OV", "ON", "OF", "CL", "PD", "DT", "CG", "CN", "CF", "CC", "25", "ST", "PN", "PF", "P1", "P2", "P3", "P4", "P5", "P6" };
-		private const string StatusCodes = "ПКВБАФТОНСДWIЗ";
+        /// <summary>
+        /// Инициализация значений для ДЕМО-режима
+        /// </summary>
+        /// <param name="accessLevel"></param>
+        public void Demo_Initvalues(AccessLevels accessLevel)
+        {
+            DeviceInfo = Demo_DeviceInfo;
+            Sensors[0].Registers = Demo_Sensor_1;
+            Sensors[1].Registers = Demo_Sensor_2;
+            Sensors[2].Registers = Demo_Sensor_3;
+            Sensors[3].Registers = Demo_Sensor_4;
+            Sensors[4].Registers = Demo_Sensor_5;
+            Sensors[5].Registers = Demo_Sensor_6;
 
-		/// <summary>
-		/// Разбор байтов архива: запись - [rec_start][размер]...[CRC_XOR], CRC_XOR - XOR всех предыдущих байтов записи
-		/// </summary>
-		internal void ParseRecords(byte[] data)
-		{
-			int sizeNormal = Marshal.SizeOf(typeof(RecordNormal_t));
-			int pos = 0;
-			while (pos + 1 < data.Length)
-			{
-				int size = data[pos + 1];
-				byte crc = 0;
-				for (int i = 0; i < size - 1 && pos + i < data.Length; i++) crc ^= data[pos + i];
-				if (size < Marshal.SizeOf(typeof(RecordShort_t)) || pos + size > data.Length || crc != data[pos + size - 1])
-				{
-					pos++; // не начало записи - ищем следующее
-					continue;
-				}
-				// Начало у всех записей общее; значения: в RecordAlarm_t - 4, в остальных полных - 6
-				byte[] bytes = new byte[Math.Max(size, sizeNormal)];
-				Array.Copy(data, pos, bytes, 0, size);
-				RecordNormal_t rec = CastingHelper.CastToStruct<RecordNormal_t>(bytes);
-				int valuesCount = size >= sizeNormal ? 6 : size >= Marshal.SizeOf(typeof(RecordAlarm_t)) ? 4 : 0;
-				byte[] views = { rec.sView_1, rec.sView_2, rec.sView_3, rec.sView_4, rec.sView_5, rec.sView_6 };
-				ushort[] values = { rec.Value_1, rec.Value_2, rec.Value_3, rec.Value_4, rec.Value_5, rec.Value_6 };
-				string[] conc = new string[6];
-				for (int i = 0; i < valuesCount; i++)
-				{
-					// view: младшие 4 бита - число знаков после точки, бит 7 - тревога
-					conc[i] = (values[i] / Math.Pow(10, views[i] & 0x0F)).ToString("F" + (views[i] & 0x0F)).Replace(',', '.') + ((views[i] & 0x80) != 0 ? " A" : "");
-				}
-				string status = "";
-				for (int i = 0; i < StatusCodes.Length; i++)
-					if ((rec.status & (1 << i)) != 0) status += StatusCodes[i];
+            Demo_DynamicRegs.UnixTime = (uint)DateTime.Now.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            DynamicValues = Demo_DynamicRegs;
+            DynamicValues.AccessLevel = (ushort)accessLevel;
+            CopyDynamicValues();
+            Sensors[0].IsEnabled = true;
+            Sensors[1].IsEnabled = true;
+            Sensors[2].IsEnabled = true;
+            Sensors[3].IsEnabled = true;
+            Sensors[4].IsEnabled = true;
+            Sensors[5].IsEnabled = false;
+            for (int i = 0; i < Sensors.Length; i++)
+            {
+                Get_UnitsString(ref Sensors[i]);
+                Get_GasFormulaString(ref Sensors[i].Registers, ref Sensors[i].GasFormula);
+            }
+            DateTime baseDateTime = DateTime.Now.AddMonths(-2);
+            DeviceInfo.ManufDate = (UInt32)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds; //Product manufacturing date in Unix format
+            DeviceInfo.VerifDate = (UInt32)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds; //Last verification date in Unix format
+            DeviceInfo.Switchable = 1;
+        }
 
-				recordsList.Add(new ArchiveRecord
-				{
-					ID = rec.ID.ToString(),
-					RecSize = size.ToString(),
-					Event = rec.Event < EventCodes.Length ? EventCodes[rec.Event] : rec.Event.ToString(),
-					DateTime = rec.date_time.FromUnixTimeSeconds().ToString("dd.MM.yyyy HH:mm:ss"),
-					Status = status == "" ? "-" : status,
-					Ch_1_Concentration = conc[0],
-					Ch_2_Concentration = conc[1],
-					Ch_3_Concentration = conc[2],
-					Ch_4_Concentration = conc[3],
-					Ch_5_Concentration = conc[4],
-					Ch_6_Concentration = conc[5],
-					Charge = rec.val_bat.ToString(),
-					Temperature = rec.tempterature.ToString(),
-					Pressure = (rec.pressure / 100.0).ToString("0.00").Replace(',', '.'),
-				});
-				recCounterTrue++;
-				pos += size;
-			}
-		}
+  
 
-		public bool Archive_ReadingInProcess()
-		{
-			return readArchiveInProcess;
-		}
+        /// <summary>
+        /// Init archive records fow show in archive table
+        /// </summary>
+        /// <param name="count"></param>
+        /// <returns></returns>
+        public List<ArchiveRecord> Demo_InitArchiveRecords(UInt16 count)
+        {
+            recordsList = new List<ArchiveRecord>();
+            var baseDateTime = DateTime.Now.AddMinutes(-count);
+            for (int i = 0; i < count; i++)
+            {
+                ArchiveRecord record = new ArchiveRecord()
+                {
+                    ID = i.ToString(),
+                    RecSize = "40",
+                    Event = "PD",
+                    DateTime = baseDateTime.AddMinutes(i).ToString(@"dd.MM.yyyy HH:mm:ss"),
+                    Status = "БB",
+                    Ch_1_Concentration = "0",
+                    Ch_2_Concentration = "0",
+                    Ch_3_Concentration = "20.9",
+                    Ch_4_Concentration = "0",
+                    Ch_5_Concentration = "0",
+                    Ch_6_Concentration = "0",
+                    Charge = Demo_DynamicRegs.BAT_Percent + "%",
+                    Temperature = Demo_DynamicRegs.Temperature / 10 + " °C",
+                };
+                recordsList.Add(record);
+            }
+            return recordsList;
+        }
 
-		public List<ArchiveRecord> Archive_GetRecordsList()
-		{
+			#endregion
+        public IXRIVIO_426()
+        {
+      
+            MB_ADDR = 1; //Default value
+            DynamicValues = new Registers_Dynamic();
+            DeviceInfo = new Registers_General();
+            Sensors = new SensorStruct_t[6] {
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] },
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] },
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] },
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] },
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] },
+                new SensorStruct_t { CoefTableLinear_arr = new UInt16[40], CoefTableCorr_arr = new UInt16[60] }
+            };
+            UpdateNeeded = false;
+            CountRec = 0;
+            readArchiveInProcess = false;
+            data_archive = new byte[0];
+            eventsAndStatusDescription =
+                "Расшифровка кодов событий:                             Расшифровка кодов статуса:\t\t\r" +
+                "    A1 - Порог 1                                           - - Работает в штатном режиме\t\r" +
+                "    A2 - Порог 2                                           П - Побудитель расхода включен\t\r" +
+                "    A3 - Порог 3                                           К - Требуется корректировка\t\t\r" +
+                "    OV - Превышение                                        В - Дата и время не установлены\t\r" +
+                "    ON - Включение устройства                              Б - Bluetooth включен\t\t\t\r" +
+                "    OF - Выключение устройства                             А - Авария\t\t\t\t\t\t\r" +
+                "    CL - Корректировка                                     Ф - Фонарь\t\t\t\t\t\t\r" +
+                "    PD - Периодическая запись                              Т - Режим без звука\t\t\t\t\r" +
+                "    DT - Изменение значения концентрации                   О - Ошибка\t\t\t\t\t\t\r" +
+                "    CG - Была изменена конфигурация                        Н - Насадка подключена\t\t\t\r" +
+                "    CN - Подключено зарядное устройство                    С - Сервисный режим\t\t\t\t\r" +
+                "    CF - Отключено зарядное устройство                     Д - Режим администрирования\t\t\r" +
+                "    CС - Зарядка завершена                                 W - WiFi включен\t\t\t\t\r" +
+                "    25 - заряд батареи 25 %                                I - IRDA включен\t\t\t\t\r" +
+                "    ST - установлены Дата и Время                          З - внеш.пит.\t\t\t\t\t\r" +
+                "    PN - включен побудитель расхода                                                        \r" +
+                "    PF - выключен побудитель расхода\t\t\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P1 - Ошибка побудителя расхода: попадание воды\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P2 - Ошибка побудителя расхода\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P3 - Ошибка: нет связи с побудетелем расхода\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P4 - Ошибка побудителя расхода: линия заблокирована\t\t\t\t\t\t\t\t\t\r" +
+                "    P5 - Ошибка: побудитель расхода снят\t\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P6 - Расход нормальный\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\r";
+            eventsAndStatusDescriptionCSV =
+                "Расшифровка кодов событий:\t\t\t\t\t;;;;;;Расшифровка кодов статуса:\t\r" +
+                "    A1 - Порог 1\t\t\t\t\t\t\t;;;;;;    - - Работает в штатном режиме\t\t\r" +
+                "    A2 - Порог 2\t\t\t\t\t\t\t;;;;;;    П - Побудитель расхода включен\t\r" +
+                "    A3 - Порог 3\t\t\t\t\t\t\t;;;;;;    К - Требуется корректировка\t\t\r" +
+                "    OV - Превышение\t\t\t\t\t\t;;;;;;    В - Дата и время не установлены\t\r" +
+                "    ON - Включение устройства\t\t\t\t;;;;;;    Б - Bluetooth включен\t\t\t\t\r" +
+                "    OF - Выключение устройства\t\t\t\t;;;;;;    А - Авария\t\t\t\t\t\t\r" +
+                "    CL - Корректировка\t\t\t\t\t\t;;;;;;    Ф - Фонарь\t\t\t\t\t\t\r" +
+                "    PD - Периодическая запись\t\t\t\t;;;;;;    Т - Режим без звука\t\t\t\t\r" +
+                "    DT - Изменение значения концентрации\t;;;;;;    О - Ошибка\t\t\t\t\t\t\r" +
+                "    CG - Была изменена конфигурация\t\t;;;;;;    Н - Насадка подключена\t\t\t\r" +
+                "    CN - Подключено зарядное устройство\t;;;;;;    С - Сервисный режим\t\t\t\t\r" +
+                "    CF - Отключено зарядное устройство\t\t;;;;;;    Д - Режим администрирования\t\t\r" +
+                "    CC - Зарядка завершена\t\t            ;;;;;;    W - WiFi включен\t\t\t\t\t\r" +
+                "    25 - заряд батареи 25%\t\t\t\t\t;;;;;;    I - IRDA включен\t\t\t\t\t\r" +
+                "    ST - установлены Дата и Время\t\t\t;;;;;;    З - внеш.пит.\t\t\t\t\t\t\r" +
+                "    PN - включен побудитель расхода\t\t;;;;;;                      \t\t\t  \t\r" +
+                "    PF - выключен побудитель расхода\t\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P1 - Ошибка побудителя расхода: попадание воды\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P2 - Ошибка побудителя расхода \t\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P3 - Ошибка: нет связи с побудетелем расхода\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P4 - Ошибка побудителя расхода: линия заблокирована\t\t\t\t\t\t\t\t\r" +
+                "    P5 - Ошибка: побудитель расхода снят\t\t\t\t\t\t\t\t\t\t\t\t\r" +
+                "    P6 - Расход нормальный\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\r";
+            ENG = false;
+            recNum = 0;
+            SavingPdfInProcess = false;
 
-			if (recordsList == null)
-			{
-				recordsList = new List<ArchiveRecord>(70000);
-				for (int i = 0; i < 100; i++)
-				{
-					ArchiveRecord newRec = new ArchiveRecord();
-					recordsList.Add(newRec);
-				}
-				return recordsList;
-			}
-			else return recordsList;
-		}
+            Demo_DeviceInfo = new Registers_General()
+            {
+                ID = 4105,
+                SN = 426090625,
+                HW_vers = 0x0101,
+                BL_vers = 0x0103,
+                FW_vers = 0x0132,
+                MB_addr = 1,
+                Status = 0,
+                Cmd = 0,
+                TimeWork = 604800,
+                ManufDate = 604800,
+                Password_admin = 1234,
+                Password_service = 4321,
+                TimeSet = 0,
+                LastRecNumber = 999,
+                CountRecord = 1000,
+                VerifPeriod = 365,
+                NewRecords = 100
+            };
+            Demo_DynamicRegs = new Registers_Dynamic()
+            {
+                Concentration_1 = FloatToUint32(0.00f),
+                Concentration_2 = FloatToUint32(0.07f),
+                Concentration_3 = FloatToUint32(20.9f),
+                Concentration_4 = FloatToUint32(0.2f),
+                Concentration_5 = FloatToUint32(0.0f),
+                Concentration_6 = FloatToUint32(0.0f),
 
-		private void CreatePdf(string filename)
-		{
-			string empty = "--".PadRight(10, ' ') + "--".PadRight(10, ' ') + "--".PadRight(10, ' ') + "--".PadRight(10, ' ') + "--".PadRight(10, ' ') + "--".PadRight(10, ' ') + "--".PadRight(13, ' ') + '\r';
+                ADC_1 = -150,
+                ADC_2 = 9,
+                ADC_3 = 60,
+                ADC_4 = -6,
+                ADC_5 = 0,
+                ADC_6 = 96,
+                Temperature = 246, //24.6 C
+                Status = 0,
+                UnixTime = 1703254816,
+                BAT_Percent = 50, //Bat percents remaining
+                BAT_Voltage = 3600, //Bat voltage in mV
+            };
+            Demo_Sensor_1 = new Registers_Sensor()  //CH4
+            {
+                Type = 2,
+                GasFormula_0 = 'C',
+                GasFormula_1 = 'H',
+                GasFormula_2 = '4',
+                GasFormula_3 = '\0',
+                GasFormula_4 = '\0',
+                GasFormula_5 = '\0',
+                GasFormula_6 = '\0',
+                GasFormula_7 = '\0',
 
-			string TableLine_ru = "+--------+----+---------------------+--------+";
-			string TableCircuitDate_ru = "|        |    | ДД.ММ.ГГГГ чч:мм:сс |        |";
-			string TableCircuitName_ru = "| Запись | Сб |       ДатаВремя     | Статус |";
-			string TableCircuitDate_en = "|        |    | DD.MM.YYYY hh:mm:ss |        | ";
-			string TableCircuitName_en = "| Record | EV |       DateTime      | Status | ";
+                adc = -1,
+                adc_zero = -3,
+                adc_span = 2000,
+                gain = 4,
+                units_meas = 1,
+                units_view = 5,
+                discr_view = 1,
+                discr_meas = 2,
+                calibConc = FloatToUint32(2.20f),
+                Range = FloatToUint32(100),
+                DeadZone = FloatToUint32(1.5f),
+                MolarMass = FloatToUint32(16.04f),
+                Limit_1 = FloatToUint32(5.0f),
+                Hysteresis_1 = FloatToUint32(2.0f),
+                Signaling_1 = 0,
+                Limit_2 = FloatToUint32(20.0f),
+                Hysteresis_2 = FloatToUint32(3.0f),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(0.0f),
+                Hysteresis_3 = FloatToUint32(3.0f),
+                Signaling_3 = 0,
+                Time_Warming = 120,
+                CalibPeriod = 360,
+                LMP1 = 0xA00D,
+                LMP2 = 0x0083,
+                ex = FloatToUint32(4.4f),
+            };
+            DateTime baseDateTime = DateTime.Now;
+            baseDateTime = baseDateTime.AddMonths(-2);
+            Demo_Sensor_1.CalibDate = (uint)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-			string dateTime_ru = string.Format("Файл сгенерирован {0}\r", DateTime.Now) +
-				"конфигуратором ПГ ЭРИС 414-1 версии " + Program.Version + '\r' +
-				string.Format("ПГ ЭРИС 414-1 Серийный номер: {0} Дата производства: {1:dd/MM/yyyy} Дата поверки: {2:dd/MM/yyyy} \r\r", DeviceInfo.SN.ToString(), DeviceInfo.ManufDate.FromUnixTimeSeconds(), DeviceInfo.VerifDate.FromUnixTimeSeconds()) +
-				"          Газ       Ед.изм.   Диапазон  Порог 1   Порог 2   Порог 3   Корректировка\r";
+            Demo_Sensor_2 = new Registers_Sensor()  //C3H8
+            {
+                Type = 6,
+                GasFormula_0 = 'C',
+                GasFormula_1 = '3',
+                GasFormula_2 = 'H',
+                GasFormula_3 = '8',
 
-			string dateTime_en = string.Format("Generated {0}\r", DateTime.Now) +
-				"Configurator PG ZENTARIA 414-1 " + Program.Version + '\r' +
-				string.Format("PG ZENTARIA 414-1 Serial number: {0} Production date: {1:dd/MM/yyyy} Verification date: {2:dd/MM/yyyy}\r\r", DeviceInfo.SN.ToString(), DeviceInfo.ManufDate.FromUnixTimeSeconds(), DeviceInfo.VerifDate.FromUnixTimeSeconds()) +
-				"          GAS       UNITS     RANGE     Limit 1   Limit 2   Limit 3   Verification \r";
+                adc = 9,
+                adc_zero = 6,
+                adc_span = 1500,
+                gain = 1,
+                units_meas = 1,
+                units_view = 1,
+                discr_view = 2,
+                discr_meas = 2,
+                calibConc = FloatToUint32(0.85f),
+                Range = FloatToUint32(1.7f),
+                DeadZone = FloatToUint32(0.04f),
+                MolarMass = FloatToUint32(44.1f),
+                Limit_1 = FloatToUint32(0.17f),
+                Hysteresis_1 = FloatToUint32(0.01f),
+                Signaling_1 = 0,
+                Limit_2 = FloatToUint32(0.34f),
+                Hysteresis_2 = FloatToUint32(0.01f),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(0.0f),
+                Hysteresis_3 = FloatToUint32(0.0f),
+                Signaling_3 = 0,
+                Time_Warming = 120,
+                CalibPeriod = 360,
+                ex = FloatToUint32(1.7f),
+            };
+            baseDateTime = DateTime.Now;
+            baseDateTime = baseDateTime.AddMonths(-2);
+            Demo_Sensor_2.CalibDate = (uint)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-			for (int i = 0; i < Sensors.Length; i++)
-			{
-				if (Sensors[i].IsEnabled)
-					dateTime_ru += $"Сенсор {i + 1}: " + Sensors[i].GasFormula.PadRight(10, ' ') + Sensors[i].UnitsView.PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
-						Sensors[i].Registers.CalibDate.FromUnixTimeSeconds().ToString("dd/MM/yyyy").PadRight(13, ' ') + '\r';
-				else
-					dateTime_ru += $"Сенсор {i + 1}: " + empty;
-				if (Sensors[i].IsEnabled)
-					TableCircuitDate_ru += Sensors[i].UnitsView.PadRight(8, ' ') + '|';
-				if (Sensors[i].IsEnabled)
-					TableCircuitName_ru += Sensors[i].GasFormula.PadRight(8, ' ') + '|';
-				if (Sensors[i].IsEnabled)
-					dateTime_en += $"Sensor {i + 1}: " + Sensors[i].GasFormula.PadRight(10, ' ') + GetUnits_eng(Sensors[i].Registers.units_view).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Range)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_1)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_2)).PadRight(10, ' ') +
-						string.Format("{0:0}", Uint32ToFloat(Sensors[i].Registers.Limit_3)).PadRight(10, ' ') +
-						Sensors[i].Registers.CalibDate.FromUnixTimeSeconds().ToString("dd/MM/yyyy").PadRight(13, ' ') + '\r';
-				else
-					dateTime_en += $"Sensor {i + 1}: " + empty;
-				if (Sensors[i].IsEnabled)
-					TableCircuitDate_en += GetUnits_eng(Sensors[i].Registers.units_view).PadRight(8, ' ') + '|';
-				if (Sensors[i].IsEnabled)
-					TableCircuitName_en += Sensors[i].GasFormula.PadRight(8, ' ') + '|';
-				if (Sensors[i].IsEnabled)
-					TableLine_ru += "--------+";
-			}
-			dateTime_ru += "\r";
-			dateTime_en += "\r";
-			TableCircuitDate_ru += "  %  | °C   |  кПа   |";
-			TableCircuitName_ru += " Акк |  Т   |  Давл  |";
-			TableLine_ru += "-----+------+--------+";
-			TableCircuitDate_en += "  %  | °C   |  kPa   |";
-			TableCircuitName_en += " Bat |  T   |   P    |";
+            Demo_Sensor_3 = new Registers_Sensor()  //O2
+            {
+                Type = 4,
+                GasFormula_0 = 'O',
+                GasFormula_1 = '2',
+                GasFormula_2 = '\0',
+                GasFormula_3 = '\0',
+                GasFormula_4 = '\0',
+                GasFormula_5 = '\0',
+                GasFormula_6 = '\0',
+                GasFormula_7 = '\0',
 
-			string ParagraphEnd_Pef = "\rV   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V   V\r";
-			string dateTime = dateTime_ru;
-			string TableCircuitDate = TableCircuitDate_ru;
-			string TableCircuitName = TableCircuitName_ru;
-			FileStream stream = null;
-			try
-			{
-				float FontSize = 7.0F;
-				BaseFont baseFont1 = BaseFont.CreateFont(@"cour.ttf", BaseFont.IDENTITY_H, true);
-				Font baseFontBlack = new Font(baseFont1, FontSize, Font.NORMAL, BaseColor.BLACK);
-				Font baseFontBlack_forBars = new Font(baseFont1, FontSize, Font.NORMAL, BaseColor.BLACK);
-				Font baseFontRed_forComments = new Font(baseFont1, FontSize, Font.BOLD, BaseColor.RED);
-				Font baseFontBlack_signature = new Font(baseFont1, 5f, Font.BOLD, BaseColor.BLACK);
-				Document document = new Document(PageSize.A4, 60f, 15f, 15f, 15f);
-				PdfWriter writer = PdfWriter.GetInstance(document, stream = new FileStream(filename, FileMode.Create));
-				Paragraph paragraph1 = new Paragraph("");
-				((Phrase)(object)paragraph1).SetLeading(0f, 0f);
-				paragraph1.Alignment = 0;
-				paragraph1.SpacingBefore = 10f;
-				paragraph1.SpacingAfter = 10f;
-				Chunk chunk = new Chunk(dateTime, baseFontBlack_forBars);
-				chunk.setLineHeight(FontSize);
-				((Phrase)(object)paragraph1).Add((IElement)(object)chunk);
+                adc = 60,
+                adc_zero = -5,
+                adc_span = 1900,
+                gain = 1,
+                units_meas = 1,
+                units_view = 1,
+                discr_meas = 1,
+                discr_view = 1,
+                calibConc = FloatToUint32(20.9f),
+                Range = FloatToUint32(30.0f),
+                DeadZone = FloatToUint32(0.5f),
+                MolarMass = FloatToUint32(32),
+                Limit_1 = FloatToUint32(19.5f),
+                Hysteresis_1 = FloatToUint32(0),
+                Signaling_1 = 1,
+                Limit_2 = FloatToUint32(23.5f),
+                Hysteresis_2 = FloatToUint32(0),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(18f),
+                Hysteresis_3 = FloatToUint32(0f),
+                Signaling_3 = 0,
+                Concentration = FloatToUint32(20.9f),
+                Time_Warming = 120,
+                CalibPeriod = 360,
+            };
+            baseDateTime = DateTime.Now;
+            baseDateTime = baseDateTime.AddMonths(-2);
+            Demo_Sensor_3.CalibDate = (uint)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-				Paragraph blankLines = new Paragraph("");
-				((Phrase)(object)blankLines).SetLeading(0f, 0f);
-				blankLines.Alignment = 0;
-				Paragraph timeCommentsLine = new Paragraph("");
-				((Phrase)(object)timeCommentsLine).SetLeading(0f, 0f);
-				timeCommentsLine.Alignment = 2;
-				document.Open();
+            Demo_Sensor_4 = new Registers_Sensor()  //H2S
+            {
+                Type = 1,
+                GasFormula_0 = 'H',
+                GasFormula_1 = '2',
+                GasFormula_2 = 'S',
+                GasFormula_3 = '\0',
+                GasFormula_4 = '\0',
+                GasFormula_5 = '\0',
+                GasFormula_6 = '\0',
+                GasFormula_7 = '\0',
 
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)paragraph1));				
-				Chunk blueSpace_chunk = new Chunk("", baseFontBlack);
-				Chunk blackData_chunk = new Chunk("", baseFontBlack);
-				Chunk blackBars_chunk = new Chunk("", baseFontBlack_forBars);
-				blueSpace_chunk.setLineHeight(FontSize);
-				blackBars_chunk.setLineHeight(FontSize);
-				blackData_chunk.setLineHeight(FontSize);
-				
-				blackBars_chunk.Append(TableLine_ru + '\r');
-				blackBars_chunk.Append(TableCircuitName + '\r');
-				blackBars_chunk.Append(TableCircuitDate + '\r');
-				blackBars_chunk.Append(TableLine_ru + '\r');
-				((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
+                adc = -4,
+                adc_zero = -7,
+                adc_span = 12478,
+                gain = 1,
+                units_meas = 2,
+                units_view = 2,
+                discr_view = 1,
+                discr_meas = 1,
+                calibConc = FloatToUint32(50.0f),
+                Range = FloatToUint32(100),
+                DeadZone = FloatToUint32(1.5f),
+                MolarMass = FloatToUint32(34.1f),
+                Limit_1 = FloatToUint32(2.0f),
+                Hysteresis_1 = FloatToUint32(0.0f),
+                Signaling_1 = 0,
+                Limit_2 = FloatToUint32(7.0f),
+                Hysteresis_2 = FloatToUint32(20.0f),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(0.0f),
+                Hysteresis_3 = FloatToUint32(30.0f),
+                Signaling_3 = 0,
+                Time_Warming = 120,
+                CalibPeriod = 360,
+            };
+            baseDateTime = DateTime.Now;
+            baseDateTime = baseDateTime.AddMonths(-2);
+            Demo_Sensor_4.CalibDate = (uint)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-				string Event_Phrase = "        |";
-				string Status_Phrase = "    |";
-				string DateTime_Phrase = "                     |";
-				string TechPhrase = "        |";
-				string BattChargePhrase = "     | ";
-				string TPhrase = "     |";
-				string GasConc = "         ";
-				int counter = 22;
-				Chunk red_alarm_Chunk = new Chunk("", baseFontRed_forComments);
-				red_alarm_Chunk.setLineHeight(FontSize);
-				Chunk black_data_Chunk = new Chunk("", baseFontBlack);
-				black_data_Chunk.setLineHeight(FontSize);
+            Demo_Sensor_5 = new Registers_Sensor()  //SO2
+            {
+                Type = 1,
+                GasFormula_0 = 'S',
+                GasFormula_1 = 'O',
+                GasFormula_2 = '2',
+                GasFormula_3 = '\0',
+                GasFormula_4 = '\0',
+                GasFormula_5 = '\0',
+                GasFormula_6 = '\0',
+                GasFormula_7 = '\0',
 
-				int newNumPage = (recordsList.Count - 93) / 105 + 2;
-				int Page = 1;
-				recNum = 0;
-				while (recNum < recordsList.Count)
-				{
-					blankLines = new Paragraph("");
-					((Phrase)(object)blankLines).SetLeading(0f, 0f);
-					blankLines.Alignment = 0;
-					string dataLine = "|";
-					if (recordsList[recNum].ID == null)
-					{
-						dataLine += Event_Phrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].ID.PadLeft(6, ' ') + " |";
-					}
-					if (recordsList[recNum].Event == null)
-					{
-						dataLine += Status_Phrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].Event.PadLeft(2, ' ') + " |";
-					}
-					if (recordsList[recNum].DateTime == null)
-					{
-						dataLine += DateTime_Phrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].DateTime + " |";
-					}
-					if (recordsList[recNum].Status == null)
-					{
-						dataLine += TechPhrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].Status.PadRight(6, ' ') + " |";
-					}
-					blueSpace_chunk = new Chunk(dataLine, baseFontBlack);
-					blueSpace_chunk.setLineHeight(FontSize);
-					((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
+                adc = 10,
+                adc_zero = 6,
+                adc_span = 12456,
+                gain = 1,
+                units_meas = 2,
+                units_view = 4,
+                discr_view = 1,
+                discr_meas = 1,
+                calibConc = FloatToUint32(10.0f),
+                Range = FloatToUint32(20),
+                DeadZone = FloatToUint32(0.5f),
+                MolarMass = FloatToUint32(64.7f),
+                Limit_1 = FloatToUint32(10.0f),
+                Hysteresis_1 = FloatToUint32(0.0f),
+                Signaling_1 = 0,
+                Limit_2 = FloatToUint32(20.0f),
+                Hysteresis_2 = FloatToUint32(0.0f),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(0.0f),
+                Hysteresis_3 = FloatToUint32(0.0f),
+                Signaling_3 = 0,
+                Time_Warming = 120,
+                CalibPeriod = 360,
+            };
+            baseDateTime = DateTime.Now;
+            baseDateTime = baseDateTime.AddMonths(-2);
+            Demo_Sensor_5.CalibDate = (uint)baseDateTime.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-					dataLine = "";
-					blueSpace_chunk = new Chunk(black_data_Chunk);
-					string[] concStrings = new string[6]
-					{
-						recordsList[recNum].Ch_1_Concentration,
-						recordsList[recNum].Ch_2_Concentration,
-						recordsList[recNum].Ch_3_Concentration,
-						recordsList[recNum].Ch_4_Concentration,
-						recordsList[recNum].Ch_5_Concentration,
-						recordsList[recNum].Ch_6_Concentration
-					};
-					for (int j = 0; j < concStrings.Length; j++)
-					{
-						if (Sensors[j].IsEnabled)
-						{
-							if (concStrings[j] == null)
-							{
-								dataLine += GasConc;
-							}
-							else
-							{
-								if (concStrings[j].Contains("A"))
-								{
-									blueSpace_chunk = new Chunk(red_alarm_Chunk);
-								}
-								else
-								{
-									blueSpace_chunk = new Chunk(black_data_Chunk);
-								}
-								dataLine += concStrings[j].PadLeft(8, ' ');
-							}
-							blueSpace_chunk.Append(dataLine);
-							((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
-							blueSpace_chunk = new Chunk(black_data_Chunk);
-							blueSpace_chunk.Append("|");
-							((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
-							dataLine = "";
-							blueSpace_chunk = new Chunk(black_data_Chunk);
-						}
-					}
+            Demo_Sensor_6 = new Registers_Sensor()  //Пусто
+            {
+                Type = 0,
+                GasFormula_0 = '-',
+                GasFormula_1 = '-',
 
-					dataLine = dataLine ?? "";
-					if (recordsList[recNum].Charge == null)
-					{
-						dataLine += BattChargePhrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].Charge.PadLeft(3, ' ') + " |";
-					}
-					if (recordsList[recNum].Temperature == null)
-					{
-						dataLine += TPhrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].Temperature.PadLeft(4, ' ') + " |";
-					}
-					if (recordsList[recNum].Pressure == null)
-					{
-						dataLine += TechPhrase;
-					}
-					else
-					{
-						dataLine = dataLine + ' ' + recordsList[recNum].Pressure.PadLeft(6, ' ') + " |";
-					}
-					blueSpace_chunk = new Chunk(black_data_Chunk);
-					blueSpace_chunk.Append(dataLine + '\r');
-					((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
-					counter++;
-					if (counter >= 110)
-					{
-						blackData_chunk = new Chunk("", baseFontBlack);
-						blackData_chunk.setLineHeight(FontSize);
-						blackData_chunk.Append(ParagraphEnd_Pef);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackData_chunk);
-						Page++;
-						blackData_chunk = new Chunk("", baseFontBlack);
-						blackData_chunk.Append("Отчёт от " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + ". Страница " + Page + " из " + newNumPage + '\r');
-						((Phrase)(object)blankLines).Add((IElement)(object)Chunk.NEXTPAGE);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackData_chunk);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
-						counter = 5;
-					}
-					document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
-					recNum++;
-				}
-
-				blackBars_chunk = new Chunk(TableLine_ru + '\r', baseFontBlack);
-				blackBars_chunk.setLineHeight(FontSize);
-				blankLines = new Paragraph("");
-				((Phrase)(object)blankLines).SetLeading(0f, 0f);
-				blankLines.Alignment = 0;
-				((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
-
-				Paragraph paragraph2 = new Paragraph("");
-				((Phrase)(object)paragraph2).SetLeading(0f, 0f);
-				paragraph2.Alignment = 0;
-				paragraph2.SpacingBefore = 10f;
-				paragraph2.SpacingAfter = 10f;
-				((Phrase)(object)paragraph2).Add((IElement)(object)Chunk.NEXTPAGE);
-				Chunk chunk2 = new Chunk(eventsAndStatusDescription, baseFontBlack_forBars);
-				chunk2.setLineHeight(FontSize);
-				((Phrase)(object)paragraph2).Add((IElement)(object)chunk2);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)paragraph2));
-				document.Close();
-
-				SavingPdfInProcess = false;
-			}
-			catch (Exception e)
-			{
-				stream?.Close();
-				SavePdfError = e;
-				SavingPdfInProcess = false;
-			}
-		}
-		public void Archive_SavePdf(string filename)
-		{
-			SavingPdfInProcess = true;
-			SavePdfError = null;
-			recNum = 0;
-			Thread thread = new Thread(() => CreatePdf(filename));
-			thread.Start();
-		}
-		public bool Archive_SavePdfInProcess()
-		{
-			return SavingPdfInProcess;
-		}
-		public int Archive_GetSavedRecordsNumber()
-		{
-			return recNum;
-		}
-		public void Archive_ClearRecordsList()
-		{
-			this.recordsList.Clear();
-		}
-
-
-		public int Archive_WritePeriod(ushort period)
-		{
-			int err = UnlockRegisters();
-			if (err != 0) return err;
-			return classes.Communication.ModbusRTU.WriteRegister(RegAddr_Period, period);
-		}
-
-		public int Archive_DeltaAndPeriod(SensorNumber SensorNum, float delta, ushort period)
-		{
-			int err = UnlockRegisters();
-			if (err != 0) return err;
-
-			ushort address_delta = (ushort)(RegAddr_Delta + (ushort)(RegAddr_Sensor_1 * (ushort)SensorNum));
-			ushort address_deltaPeriod = (ushort)(RegAddr_DeltaPeriod + (ushort)(RegAddr_Sensor_1 * (ushort)SensorNum));
-			uint deltaUint = FloatToUint32(delta);
-			err = classes.Communication.ModbusRTU.WriteRegister_32(address_delta, deltaUint);
-			if (err != 0) return err;
-
-			err = UnlockRegisters();
-			if (err != 0) return err;
-
-			return err == 0 ? classes.Communication.ModbusRTU.WriteRegister(address_deltaPeriod, period) : err;
-
-		}
-	}
+                adc = 0,
+                adc_zero = 0,
+                adc_span = 0,
+                gain = 0,
+                units_meas = 0,
+                units_view = 0,
+                discr_view = 0,
+                calibConc = FloatToUint32(0),
+                Range = FloatToUint32(0),
+                DeadZone = FloatToUint32(0),
+                MolarMass = FloatToUint32(0),
+                Limit_1 = FloatToUint32(0),
+                Hysteresis_1 = FloatToUint32(0),
+                Signaling_1 = 0,
+                Limit_2 = FloatToUint32(0),
+                Hysteresis_2 = FloatToUint32(0),
+                Signaling_2 = 0,
+                Limit_3 = FloatToUint32(0),
+                Hysteresis_3 = FloatToUint32(0),
+                Signaling_3 = 0,
+                Concentration = FloatToUint32(0),
+            };
+        }
+    }
 }
