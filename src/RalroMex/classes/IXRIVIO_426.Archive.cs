@@ -315,23 +315,23 @@ namespace RalroMex
 				Document document = new Document(PageSize.A4, 60f, 15f, 15f, 15f);
 				PdfWriter writer = PdfWriter.GetInstance(document, stream = new FileStream(filename, FileMode.Create));
 				Paragraph paragraph1 = new Paragraph("");
-				((Phrase)(object)paragraph1).SetLeading(0f, 0f);
+				paragraph1.SetLeading(0f, 0f);
 				paragraph1.Alignment = 0;
 				paragraph1.SpacingBefore = 10f;
 				paragraph1.SpacingAfter = 10f;
 				Chunk chunk = new Chunk(dateTime, baseFontBlack_forBars);
 				chunk.setLineHeight(FontSize);
-				((Phrase)(object)paragraph1).Add((IElement)(object)chunk);
+				paragraph1.Add(chunk);
 
 				Paragraph blankLines = new Paragraph("");
-				((Phrase)(object)blankLines).SetLeading(0f, 0f);
+				blankLines.SetLeading(0f, 0f);
 				blankLines.Alignment = 0;
 				Paragraph timeCommentsLine = new Paragraph("");
-				((Phrase)(object)timeCommentsLine).SetLeading(0f, 0f);
+				timeCommentsLine.SetLeading(0f, 0f);
 				timeCommentsLine.Alignment = 2;
 				document.Open();
 
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)paragraph1));				
+				document.Add(new Paragraph(paragraph1));				
 				Chunk blueSpace_chunk = new Chunk("", baseFontBlack);
 				Chunk blackData_chunk = new Chunk("", baseFontBlack);
 				Chunk blackBars_chunk = new Chunk("", baseFontBlack_forBars);
@@ -343,8 +343,8 @@ namespace RalroMex
 				blackBars_chunk.Append(TableCircuitName + '\r');
 				blackBars_chunk.Append(TableCircuitDate + '\r');
 				blackBars_chunk.Append(TableLine_ru + '\r');
-				((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
+				blankLines.Add(blackBars_chunk);
+				document.Add(new Paragraph(blankLines));
 
 				string Event_Phrase = "        |";
 				string Status_Phrase = "    |";
@@ -365,7 +365,7 @@ namespace RalroMex
 				while (recNum < recordsList.Count)
 				{
 					blankLines = new Paragraph("");
-					((Phrase)(object)blankLines).SetLeading(0f, 0f);
+					blankLines.SetLeading(0f, 0f);
 					blankLines.Alignment = 0;
 					string dataLine = "|";
 					if (recordsList[recNum].ID == null)
@@ -402,7 +402,7 @@ namespace RalroMex
 					}
 					blueSpace_chunk = new Chunk(dataLine, baseFontBlack);
 					blueSpace_chunk.setLineHeight(FontSize);
-					((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
+					blankLines.Add(blueSpace_chunk);
 
 					dataLine = "";
 					blueSpace_chunk = new Chunk(black_data_Chunk);
@@ -436,10 +436,10 @@ namespace RalroMex
 								dataLine += concStrings[j].PadLeft(8, ' ');
 							}
 							blueSpace_chunk.Append(dataLine);
-							((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
+							blankLines.Add(blueSpace_chunk);
 							blueSpace_chunk = new Chunk(black_data_Chunk);
 							blueSpace_chunk.Append("|");
-							((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
+							blankLines.Add(blueSpace_chunk);
 							dataLine = "";
 							blueSpace_chunk = new Chunk(black_data_Chunk);
 						}
@@ -472,44 +472,44 @@ namespace RalroMex
 					}
 					blueSpace_chunk = new Chunk(black_data_Chunk);
 					blueSpace_chunk.Append(dataLine + '\r');
-					((Phrase)(object)blankLines).Add((IElement)(object)blueSpace_chunk);
+					blankLines.Add(blueSpace_chunk);
 					counter++;
 					if (counter >= 110)
 					{
 						blackData_chunk = new Chunk("", baseFontBlack);
 						blackData_chunk.setLineHeight(FontSize);
 						blackData_chunk.Append(ParagraphEnd_Pef);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackData_chunk);
+						blankLines.Add(blackData_chunk);
 						Page++;
 						blackData_chunk = new Chunk("", baseFontBlack);
 						blackData_chunk.Append("Отчёт от " + DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + ". Страница " + Page + " из " + newNumPage + '\r');
-						((Phrase)(object)blankLines).Add((IElement)(object)Chunk.NEXTPAGE);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackData_chunk);
-						((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
+						blankLines.Add(Chunk.NEXTPAGE);
+						blankLines.Add(blackData_chunk);
+						blankLines.Add(blackBars_chunk);
 						counter = 5;
 					}
-					document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
+					document.Add(new Paragraph(blankLines));
 					recNum++;
 				}
 
 				blackBars_chunk = new Chunk(TableLine_ru + '\r', baseFontBlack);
 				blackBars_chunk.setLineHeight(FontSize);
 				blankLines = new Paragraph("");
-				((Phrase)(object)blankLines).SetLeading(0f, 0f);
+				blankLines.SetLeading(0f, 0f);
 				blankLines.Alignment = 0;
-				((Phrase)(object)blankLines).Add((IElement)(object)blackBars_chunk);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)blankLines));
+				blankLines.Add(blackBars_chunk);
+				document.Add(new Paragraph(blankLines));
 
 				Paragraph paragraph2 = new Paragraph("");
-				((Phrase)(object)paragraph2).SetLeading(0f, 0f);
+				paragraph2.SetLeading(0f, 0f);
 				paragraph2.Alignment = 0;
 				paragraph2.SpacingBefore = 10f;
 				paragraph2.SpacingAfter = 10f;
-				((Phrase)(object)paragraph2).Add((IElement)(object)Chunk.NEXTPAGE);
+				paragraph2.Add(Chunk.NEXTPAGE);
 				Chunk chunk2 = new Chunk(eventsAndStatusDescription, baseFontBlack_forBars);
 				chunk2.setLineHeight(FontSize);
-				((Phrase)(object)paragraph2).Add((IElement)(object)chunk2);
-				document.Add((IElement)(object)new Paragraph((Phrase)(object)paragraph2));
+				paragraph2.Add(chunk2);
+				document.Add(new Paragraph(paragraph2));
 				document.Close();
 
 				SavingPdfInProcess = false;
