@@ -292,7 +292,7 @@ namespace RalroMex
 				});
 				if ((device.DynamicValues.BitState & 0b1000_0000_0000) > 0)
 				{
-					usd();
+					UpdateSensorSettingsMenuTask();
 				}
 			}
 		}

@@ -470,8 +470,8 @@ namespace RalroMex
                 Grid_BlackOut.Visibility = Visibility.Visible;
                 Thread_GetDynamicValues.Abort();
 
-                Thread thread_readAll = new Thread(WriteAllSettings);
-                thread_readAll.Start();
+                Thread thread_writeAll = new Thread(WriteAllSettings);
+                thread_writeAll.Start();
             }
         }
 

@@ -56,7 +56,7 @@ namespace RalroMex
             if (device.Sensors[5].IsEnabled) { Btn_Scheme_SensorEC3.BorderBrush = (Brush)FindResource("Scheme.Stroke.Active"); }
             else { Btn_Scheme_SensorEC3.BorderBrush = (Brush)FindResource("Button.Disabled.Foreground"); }
 
-            Button button2 = new Button();
+            Button schemeButton = new Button();
             button.Style = (Style)FindResource("ButtonStyle_SelectedChannel");
             SelectedSensorButton = button;
             switch (button.Name)
@@ -65,37 +65,37 @@ namespace RalroMex
                     Label_ChannelData.Content = "Сенсор. Канал 1";
                     SelectedSensorNumber = SensorNumber._1;
                     SelectedSensor = device.Sensors[0];
-                    button2 = Btn_Scheme_SensorTC1;
+                    schemeButton = Btn_Scheme_SensorTC1;
                     break;
                 case "Btn_Channel_2":
                     Label_ChannelData.Content = "Сенсор. Канал 2";
                     SelectedSensorNumber = SensorNumber._2;
                     SelectedSensor = device.Sensors[1];
-                    button2 = Btn_Scheme_SensorTC2;
+                    schemeButton = Btn_Scheme_SensorTC2;
                     break;
                 case "Btn_Channel_3":
                     Label_ChannelData.Content = "Сенсор. Канал 3";
                     SelectedSensorNumber = SensorNumber._3;
                     SelectedSensor = device.Sensors[2];
-                    button2 = Btn_Scheme_SensorO2;
+                    schemeButton = Btn_Scheme_SensorO2;
                     break;
                 case "Btn_Channel_4":
                     Label_ChannelData.Content = "Сенсор. Канал 4";
                     SelectedSensorNumber = SensorNumber._4;
                     SelectedSensor = device.Sensors[3];
-                    button2 = Btn_Scheme_SensorEC1;
+                    schemeButton = Btn_Scheme_SensorEC1;
                     break;
                 case "Btn_Channel_5":
                     Label_ChannelData.Content = "Сенсор. Канал 5";
                     SelectedSensorNumber = SensorNumber._5;
                     SelectedSensor = device.Sensors[4];
-                    button2 = Btn_Scheme_SensorEC2;
+                    schemeButton = Btn_Scheme_SensorEC2;
                     break;
                 case "Btn_Channel_6":
                     Label_ChannelData.Content = "Сенсор. Канал 6";
                     SelectedSensorNumber = SensorNumber._6;
                     SelectedSensor = device.Sensors[5];
-                    button2 = Btn_Scheme_SensorEC3;
+                    schemeButton = Btn_Scheme_SensorEC3;
                     break;
             }
             switch (button.Name)
@@ -162,8 +162,8 @@ namespace RalroMex
                     break;
             }
 
-            button2.BorderThickness = new Thickness(7);
-            button2.BorderBrush = (Brush)FindResource("Theme.DetailsColorGreen");
+            schemeButton.BorderThickness = new Thickness(7);
+            schemeButton.BorderBrush = (Brush)FindResource("Theme.DetailsColorGreen");
         }
 
         private void Btn_connect_Click(object sender, RoutedEventArgs e)

@@ -434,10 +434,10 @@ namespace RalroMex
             //stop poll thread            
             Thread_GetDynamicValues.Abort();
                         
-            Thread thread = new Thread(usd);
+            Thread thread = new Thread(UpdateSensorSettingsMenuTask);
             thread.Start();            
         }
-        private void usd()
+        private void UpdateSensorSettingsMenuTask()
         {
             Dispatcher.Invoke(new Action(() => {
                 Grid_BlackOut.Visibility = Visibility.Visible;
@@ -511,7 +511,7 @@ namespace RalroMex
                 Thread_GetDynamicValues.Start();
             }
         }
-        // Возобновить опрос, остановленный перед диалогом или записью, как в конце usd()
+        // Возобновить опрос, остановленный перед диалогом или записью, как в конце UpdateSensorSettingsMenuTask()
         private void ResumeGetDynamicValues()
         {
             if (Thread_GetDynamicValues != null && !Thread_GetDynamicValues.IsAlive)

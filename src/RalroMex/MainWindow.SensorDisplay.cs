@@ -352,23 +352,23 @@ Label_LineVisible_6.Content = "--";
             int indx = Array.IndexOf(gain_arr, Sensor.gain);
             Cbox_SensorGain.SelectedIndex = indx == -1 ? 0 : indx;
 
-            string MolarMassFrm;
+            string viewFrm;
             switch (Sensor.discr_view)
             {
                 case 0:
-                    MolarMassFrm = "{0:0}";
+                    viewFrm = "{0:0}";
                     break;
                 case 1:
-                    MolarMassFrm = "{0:0.0}";
+                    viewFrm = "{0:0.0}";
                     break;
                 case 2:
-                    MolarMassFrm = "{0:0.00}";
+                    viewFrm = "{0:0.00}";
                     break;
                 case 3:
-                    MolarMassFrm = "{0:0.000}";
+                    viewFrm = "{0:0.000}";
                     break;
                 default:
-                    MolarMassFrm = "{0:0}";
+                    viewFrm = "{0:0}";
                     break;
             }
 
@@ -401,14 +401,14 @@ Label_LineVisible_6.Content = "--";
             TBox_MolarMass.Text = string.Format("{0:0.000}", Uint32ToFloat(Sensor.MolarMass)).Replace(',', '.');
             TBox_Range.Text = string.Format(measFrm, Uint32ToFloat(Sensor.Range)).Replace(',', '.');
             TBox_CalibConc.Text = string.Format(measFrm, Uint32ToFloat(Sensor.calibConc)).Replace(',', '.');
-            TBox_DeadZone.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.DeadZone)).Replace(',', '.');
-            TBox_Limit_1.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Limit_1)).Replace(',', '.');
-            TBox_Limit_2.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Limit_2)).Replace(',', '.');
-            TBox_Limit_3.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Limit_3)).Replace(',', '.');
+            TBox_DeadZone.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.DeadZone)).Replace(',', '.');
+            TBox_Limit_1.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Limit_1)).Replace(',', '.');
+            TBox_Limit_2.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Limit_2)).Replace(',', '.');
+            TBox_Limit_3.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Limit_3)).Replace(',', '.');
 
-            TBox_Hysteresis_1.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Hysteresis_1)).Replace(',', '.');
-            TBox_Hysteresis_2.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Hysteresis_2)).Replace(',', '.');
-            TBox_Hysteresis_3.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Hysteresis_3)).Replace(',', '.');
+            TBox_Hysteresis_1.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Hysteresis_1)).Replace(',', '.');
+            TBox_Hysteresis_2.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Hysteresis_2)).Replace(',', '.');
+            TBox_Hysteresis_3.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Hysteresis_3)).Replace(',', '.');
             TBox_Alarm_1.Text = string.Format("0x{0:X4}", Sensor.Signaling_1);
             TBox_Alarm_2.Text = string.Format("0x{0:X4}", Sensor.Signaling_2);
             TBox_Alarm_3.Text = string.Format("0x{0:X4}", Sensor.Signaling_3);
@@ -417,9 +417,9 @@ Label_LineVisible_6.Content = "--";
             TBox_CalibPeriod.Text = Sensor.CalibPeriod.ToString();
             TBox_CalibDate.Text = CastingHelper.FromUnixTimeSeconds(Sensor.CalibDate).ToString("dd/MM/yy");
 
-            TBox_Delta.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.Delta)).Replace(',', '.');
+            TBox_Delta.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.Delta)).Replace(',', '.');
 
-            TBox_Ex.Text = string.Format(MolarMassFrm, Uint32ToFloat(Sensor.ex)).Replace(',', '.');
+            TBox_Ex.Text = string.Format(viewFrm, Uint32ToFloat(Sensor.ex)).Replace(',', '.');
 
             TBox_DeltaPeriod.Text = Sensor.DeltaPeriod.ToString();
 

@@ -352,7 +352,7 @@ namespace RalroMex
 
             SelectedSensorButton = button;
             Thread_GetDynamicValues.Abort();
-            Thread UpdateSensorSettingsMenu = new Thread(usd);
+            Thread UpdateSensorSettingsMenu = new Thread(UpdateSensorSettingsMenuTask);
             UpdateSensorSettingsMenu.Start();
         }
     }

@@ -533,28 +533,28 @@ namespace RalroMex
         /// </summary>
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
-            Regex regexTempr = Regex_DigitsAndDots;
+            Regex regex = Regex_DigitsAndDots;
             if (TextBoxes_Conc.Contains(sender as TextBox))
             {
-                regexTempr = Regex_DigitsAndDots;
+                regex = Regex_DigitsAndDots;
             }
             else if (TextBoxes_Coef.Contains(sender as TextBox))
             {
-                regexTempr = Regex_DigitsAndDots;
+                regex = Regex_DigitsAndDots;
             }
             else if (TextBoxes_Tempr.Contains(sender as TextBox))
             {
-                regexTempr = Regex_DigitsAndDotsAndDash;
+                regex = Regex_DigitsAndDotsAndDash;
             }
             else if (TextBoxes_CoefA.Contains(sender as TextBox))
             {
-                regexTempr = Regex_DigitsAndDots;
+                regex = Regex_DigitsAndDots;
             }
             else if (TextBoxes_CoefB.Contains(sender as TextBox))
             {
-                regexTempr = Regex_DigitsAndDotsAndDash;
+                regex = Regex_DigitsAndDotsAndDash;
             }
-            e.Handled = regexTempr.IsMatch(e.Text);
+            e.Handled = regex.IsMatch(e.Text);
             if ((sender as TextBox).Text.Contains(".") && e.Text.Contains(".")) { e.Handled = true; }
             if ((sender as TextBox).Text.Contains("-") && e.Text.Contains("-")) { e.Handled = true; }
             if (e.Text.Contains("<") && (sender as TextBox).Text.Length != 0) { e.Handled = true; }

@@ -374,8 +374,8 @@ namespace RalroMex
                     }
                     else
                     {
-                        MessageBoxResult Result1 = MessageBox.Show("Текущая версия ПО газоанализатора актуальна. Все равно загрузить?", "", MessageBoxButton.YesNo, MessageBoxImage.Question);
-                        if (Result1 != MessageBoxResult.Yes)
+                        MessageBoxResult Result = MessageBox.Show("Текущая версия ПО газоанализатора актуальна. Все равно загрузить?", "", MessageBoxButton.YesNo, MessageBoxImage.Question);
+                        if (Result != MessageBoxResult.Yes)
                         {
                             return;
                         }
