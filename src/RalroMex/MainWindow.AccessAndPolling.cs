@@ -270,7 +270,7 @@ namespace RalroMex
 				else
 				{
 					ER_counter++;
-					if (ReadDynamicDataError != -1)
+					if (ReadDynamicDataError != IXRIVIO_426.ERR_TX)
 					{
 						TX_counter++;
 					}

@@ -295,17 +295,17 @@ namespace RalroMex
             if ((int)accessLevel != device.DynamicValues.AccessLevel)
             {
                 accessLevel = (AccessLevels)device.DynamicValues.AccessLevel;
-                if (device.DynamicValues.AccessLevel == 0) SetAccessLevel(AccessLevels._User);
-                else if (device.DynamicValues.AccessLevel == 1) SetAccessLevel(AccessLevels._Admin);
-                else if (device.DynamicValues.AccessLevel == 2) SetAccessLevel(AccessLevels._Service);
+                if (device.DynamicValues.AccessLevel == (int)AccessLevels._User) SetAccessLevel(AccessLevels._User);
+                else if (device.DynamicValues.AccessLevel == (int)AccessLevels._Admin) SetAccessLevel(AccessLevels._Admin);
+                else if (device.DynamicValues.AccessLevel == (int)AccessLevels._Service) SetAccessLevel(AccessLevels._Service);
                 else SetAccessLevel(AccessLevels._User);
             }
 
             // Состояние сигнализации
             TBlock_Status.Text = "";
-            if ((ushort)(device.DynamicValues.Switchable & 1) > 0) TBlock_Status.Text += "Включена автокорректировка нуля" + Environment.NewLine;
+            if ((ushort)(device.DynamicValues.Switchable & (UInt16)SwitchableBits.AutoCorrActive) > 0) TBlock_Status.Text += "Включена автокорректировка нуля" + Environment.NewLine;
             if ((ushort)(device.DynamicValues.Switchable & 2) > 0) TBlock_Status.Text += "Однократный сигнал каждую минуту" + Environment.NewLine;
-            if ((ushort)(device.DynamicValues.Switchable & 4) > 0) TBlock_Status.Text += "СИРЕНА ОТКЛЮЧЕНА" + Environment.NewLine;
+            if ((ushort)(device.DynamicValues.Switchable & (UInt16)SwitchableBits.Mute) > 0) TBlock_Status.Text += "СИРЕНА ОТКЛЮЧЕНА" + Environment.NewLine;
             for (int i = 0; i < 16; i++)
             {
                 ushort bitMask = (ushort)(1u << i);
@@ -364,7 +364,7 @@ namespace RalroMex
             byte alarmFlagAlarm = 1;
             byte alarmFlagWarning = 2;
             byte alarmFlagError = 3;
-            byte byteMask = (byte)minCharge;
+            byte byteMask = 0x0F;
 
             for (int i = 0; i < device.Sensors.Length; i++) // для сенсоров
             {
@@ -494,9 +494,9 @@ namespace RalroMex
             TBox_VerifDate_orig = TBox_VerifDate.Text;
             TBox_Period_orig = TBox_Period.Text;
             TBox_VerifPeriod_orig = TBox_VerifPeriod.Text;
-            if ((device.DeviceInfo.Switchable & 4) > 0) { Btn_Mute.ToolTip = "Включить звук"; Img_Mute.Source = new BitmapImage(new Uri(@"icons/icons8-mute-26.png", UriKind.RelativeOrAbsolute)); }
+            if ((device.DeviceInfo.Switchable & (UInt16)SwitchableBits.Mute) > 0) { Btn_Mute.ToolTip = "Включить звук"; Img_Mute.Source = new BitmapImage(new Uri(@"icons/icons8-mute-26.png", UriKind.RelativeOrAbsolute)); }
             else { Btn_Mute.ToolTip = "Включить режим без звука"; Img_Mute.Source = new BitmapImage(new Uri(@"icons/icons8-speaker-26.png", UriKind.RelativeOrAbsolute)); }
-            if ((device.DeviceInfo.Switchable & 1) > 0) Cbox_AutoCorr.SelectedIndex = 1;
+            if ((device.DeviceInfo.Switchable & (UInt16)SwitchableBits.AutoCorrActive) > 0) Cbox_AutoCorr.SelectedIndex = 1;
             else Cbox_AutoCorr.SelectedIndex = 0;
             if (device.UpdateNeeded) Btn_Update_SW_Warning.Visibility = Visibility.Visible;
             else Btn_Update_SW_Warning.Visibility = Visibility.Collapsed;

@@ -59,7 +59,7 @@ namespace RalroMex
                     break;
                 case "Cbox_AutoCorr":
                     tBox = TBox_AutoCorr;
-                    regVal = (ushort)(device.DeviceInfo.Switchable & 0x0001);
+                    regVal = (ushort)(device.DeviceInfo.Switchable & (UInt16)SwitchableBits.AutoCorrActive);
                     regTemp = (ushort)Cbox_AutoCorr.SelectedIndex;
                     break;
             }
@@ -624,7 +624,7 @@ namespace RalroMex
                 {
                     if (DemoMode)
                     {
-                        device.DynamicValues.AccessLevel = 0;
+                        device.DynamicValues.AccessLevel = (ushort)AccessLevels._User;
                         SetAccessLevel(AccessLevels._User);
                     }
                     else

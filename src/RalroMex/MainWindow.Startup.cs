@@ -117,7 +117,7 @@ namespace RalroMex
                 {
                     portName = port;
                     int result = Communication.OpenPort(portName, baudRate, parity, dataBits, stopBits);
-                    if (result == -2)
+                    if (result == ERR_NO_RESPONSE)
                     {
                         if (Communication.Error.Contains("не существует"))
                             errCounterComPortAbsent++;

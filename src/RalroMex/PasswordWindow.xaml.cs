@@ -102,15 +102,15 @@ namespace RalroMex
             {
                 if (pass == 1234)
                 {
-                    MainWindow.device.DynamicValues.AccessLevel = 1;
+                    MainWindow.device.DynamicValues.AccessLevel = (ushort)IXRIVIO_426.AccessLevels._Admin;
                 }
                 else if (pass == 4321)
                 {
-                    MainWindow.device.DynamicValues.AccessLevel = 2;
+                    MainWindow.device.DynamicValues.AccessLevel = (ushort)IXRIVIO_426.AccessLevels._Service;
                 }
                 else
                 {
-                    MainWindow.device.DynamicValues.AccessLevel = 0;
+                    MainWindow.device.DynamicValues.AccessLevel = (ushort)IXRIVIO_426.AccessLevels._User;
                 }
                 Close();
                 return;
@@ -123,7 +123,7 @@ namespace RalroMex
             }
             if (result == 0)
             {
-                if (MainWindow.device.DynamicValues.AccessLevel == 0)
+                if (MainWindow.device.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._User)
                 {
                     Label_IncorPswrd.Content = "Неверный пароль";
                     Label_IncorPswrd.Visibility = Visibility.Visible;

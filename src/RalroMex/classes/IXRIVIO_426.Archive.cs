@@ -77,7 +77,7 @@ namespace RalroMex
 
 		public int Archive_Read(uint countRec)
 		{
-			if (readArchiveInProcess) return -6;
+			if (readArchiveInProcess) return ERR_BUSY;
 			recCounterTrue = 0;
 			recordsList.Clear();
 

@@ -75,12 +75,12 @@ namespace RalroMex
         {
             #region Доступность элементов интерфейса в зависимости от режима доступа 
 
-            if (pg.DynamicValues.AccessLevel == 0)//Запрет сохранения полного архива для нижнего уровня доступа
+            if (pg.DynamicValues.AccessLevel == (int)IXRIVIO_426.AccessLevels._User)//Запрет сохранения полного архива для нижнего уровня доступа
             {
                 Btn_SaveToXls.Visibility = Visibility.Hidden;
             }
 
-            if (pg.DynamicValues.AccessLevel != 2)
+            if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._Service)
             {
                 Label_LastRec.Visibility = Visibility.Hidden;
                 Label_LastRecNum.Visibility = Visibility.Hidden;
@@ -362,7 +362,7 @@ namespace RalroMex
         private void Btn_SaveToXls_Click(object sender, RoutedEventArgs e)
         {
             pg.ReadAccessLevel();
-            if (pg.DynamicValues.AccessLevel != 2)
+            if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._Service)
             {
                 Password PassW = new Password();
                 System.Windows.Point mousePosition = System.Windows.Input.Mouse.GetPosition(this);
@@ -371,7 +371,7 @@ namespace RalroMex
                 PassW.Top = point.Y;
 
                 PassW.ShowDialog();
-                if (pg.DynamicValues.AccessLevel != 2) { return; }
+                if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._Service) { return; }
             }
 
             #region Сохранение csv
@@ -593,7 +593,7 @@ namespace RalroMex
                     if (dGrid.Items.Count > 0)
                     {
                         Btn_SaveToPdf.Visibility = Visibility.Visible;
-                        if (pg.DynamicValues.AccessLevel != 0)
+                        if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._User)
                             Btn_SaveToXls.Visibility = Visibility.Visible;
                     }
                     NewRec = (pg.DeviceInfo.NewRecords > pg.DeviceInfo.LastRecNumber) ? (ushort)pg.DeviceInfo.LastRecNumber : pg.DeviceInfo.NewRecords;

@@ -137,7 +137,7 @@ namespace RalroMex
             if (!FormIsInitialized) return;
             REFCN &= 0xf0;
             REFCN |= (byte)((ComboBox)sender).SelectedIndex;
-            REFCN |= 0x80;
+            REFCN |= Mask_RefSrc;
             Reg_LMP1 &= 0x00ff;
             Reg_LMP1 |= (UInt16)(REFCN << 8);
 
@@ -169,7 +169,7 @@ namespace RalroMex
             if (!FormIsInitialized) return;
             REFCN &= 0x9f;
             REFCN |= (byte)(((ComboBox)sender).SelectedIndex << 5);
-            REFCN |= 0x80;
+            REFCN |= Mask_RefSrc;
             Reg_LMP1 &= 0x00ff;
             Reg_LMP1 |= (UInt16)(REFCN << 8);
 
@@ -216,7 +216,7 @@ namespace RalroMex
 
             REFCN &= 0b11101111;
             REFCN |= (byte)(sign << 4);
-            REFCN |= 0x80;
+            REFCN |= Mask_RefSrc;
             Reg_LMP1 &= 0x00ff;
             Reg_LMP1 |= (UInt16)(REFCN << 8);
 

@@ -649,7 +649,7 @@ namespace RalroMex
 
         private void Btn_Write_Click(object sender, RoutedEventArgs e)
         {
-            if (pg.DynamicValues.AccessLevel != 2)
+            if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._Service)
             {
                 Password pass = new Password();
                 System.Windows.Point _p = Mouse.GetPosition(this);
@@ -657,7 +657,7 @@ namespace RalroMex
                 pass.Left = pos.X;
                 pass.Top = pos.Y;
                 pass.ShowDialog();
-                if (pg.DynamicValues.AccessLevel != 2)
+                if (pg.DynamicValues.AccessLevel != (int)IXRIVIO_426.AccessLevels._Service)
                 {
                     return;
                 }

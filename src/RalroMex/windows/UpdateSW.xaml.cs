@@ -441,7 +441,7 @@ namespace RalroMex
                 HEXFile file_ = new HEXFile(FileNameSensSW);
                 if (file_.GetHexFromFile(hex_list, 0x8000))
                 {
-                    byte[] data = { 0x01, 0x06, 0x00, 0x09, 87, 0xAF, 0x27, 0x84 };
+                    byte[] data = { 0x01, 0x06, 0x00, 0x09, 0x57, 0xAF, 0x27, 0x84 };
                     try
                     {
                         if (!port.IsOpen) port.Open();
