@@ -107,8 +107,7 @@ namespace RalroMex
                 }
                 else
                 {
-                    Int16 tmp = -(Int16)SwitchableBits.AutoCorrActive - 1;
-                    regsToWrite_deviceInfo.Switchable &= (UInt16)tmp;
+                    regsToWrite_deviceInfo.Switchable &= unchecked((UInt16)~SwitchableBits.AutoCorrActive);
                 }
             }
             catch (System.Exception)

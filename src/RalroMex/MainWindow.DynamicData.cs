@@ -285,8 +285,8 @@ namespace RalroMex
             }
             else // Ниже порога предупрежления, но выше порога тревоги
             {
-                PrBar_Charge.BorderBrush = (Brush)Brushes.Yellow;
-                PrBar_Charge.Foreground = (Brush)Brushes.Yellow;
+                PrBar_Charge.BorderBrush = Brushes.Yellow;
+                PrBar_Charge.Foreground = Brushes.Yellow;
                 Label_Charge.Style = (Style)FindResource("LabelChargeMedium");
             }
 
@@ -368,8 +368,7 @@ namespace RalroMex
 
             for (int i = 0; i < device.Sensors.Length; i++) // для сенсоров
             {
-                uint sensAlarmFlag = alarmsState & byteMask;
-                byte sensAlarmFlags = (byte)(sensAlarmFlag);
+                byte sensAlarmFlags = (byte)(alarmsState & byteMask);
                 if (sensAlarmFlags == 0)
                 {
                     buttons[i].Style = (Style)FindResource("ButtonStyleRound");

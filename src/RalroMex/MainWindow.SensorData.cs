@@ -35,7 +35,7 @@ namespace RalroMex
                 case "Cbox_SensorGain":
                     tBox = TBox_Gain;
                     regVal = SelectedSensor.Registers.gain;
-                    regTemp = Cbox_SensorGain.SelectedIndex == -1 ? (ushort)0 : (ushort)gain_arr[Cbox_SensorGain.SelectedIndex];
+                    regTemp = Cbox_SensorGain.SelectedIndex == -1 ? (ushort)0 : gain_arr[Cbox_SensorGain.SelectedIndex];
                     break;
                 case "Cbox_SensorUnitsMeas":
                     tBox = TBox_Units;
@@ -366,7 +366,7 @@ namespace RalroMex
             //запись настроек
             if (device.WriteSensorSettings(regsToWrite, SelectedSensorNumber) == 0) //< 0 - ошибка чтения
             {
-                int res = device.Read_DynamicValues(SelectedSensorNumber);
+                device.Read_DynamicValues(SelectedSensorNumber);
 
                 SelectedSensor = device.Sensors[(int)SelectedSensorNumber];
                 Dispatcher.Invoke(new Action(() =>
@@ -404,7 +404,7 @@ namespace RalroMex
 
             if (device.WriteDeviceSettings(regsToWrite_deviceInfo) == 0) //< 0 - ошибка чтения
             {
-                int res = device.Read_DeviceInfo();
+                device.Read_DeviceInfo();
                 Dispatcher.Invoke(new Action(() =>
                 {
                     Label_ProgStatus.Content = "Настройки записаны успешно";

@@ -54,7 +54,7 @@ namespace RalroMex
             TBoxesListDeviceInfo.Add(new TBox { tBoxInstance = TBox_VerifPeriod, originalText = "", regex = Regex_DigitsOnly });
 
             SensorDataFields.Add(new SensorDataField { gridInstance = Grid_SensorType, gridInstanceLock = Grid_SensorTypeLock, tBox = new TBox { tBoxInstance = TBox_SensorType, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Service });
-            SensorDataFields.Add(new SensorDataField { gridInstance = Grid_Gas, gridInstanceLock = Grid_GasLock, tBox = new TBox { tBoxInstance = TBox_GasFormula, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Service }); ;
+            SensorDataFields.Add(new SensorDataField { gridInstance = Grid_Gas, gridInstanceLock = Grid_GasLock, tBox = new TBox { tBoxInstance = TBox_GasFormula, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Service });
             SensorDataFields.Add(new SensorDataField { gridInstance = Grid_UnitsMeas, gridInstanceLock = Grid_UnitsMeasLock, tBox = new TBox { tBoxInstance = TBox_Units, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Service });
             SensorDataFields.Add(new SensorDataField { gridInstance = Grid_UnitsView, gridInstanceLock = Grid_UnitsViewLock, tBox = new TBox { tBoxInstance = TBox_UnitsDisplay, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Admin });
             SensorDataFields.Add(new SensorDataField { gridInstance = Grid_DiscrMeas, gridInstanceLock = Grid_DiscrMeasLock, tBox = new TBox { tBoxInstance = TBox_DiscrMeas, originalText = "", regex = Regex_GasFormula }, accessLevel = AccessLevels._User, accessLevel_write = AccessLevels._Service });
@@ -267,7 +267,7 @@ namespace RalroMex
                 }
 
                 Settings.Default.Port = Cbox_ports.Text;
-                Settings.Default.DevAddr = Convert.ToByte(255);
+                Settings.Default.DevAddr = 255;
                 Settings.Default.Save();
                 Close();
             }

@@ -116,8 +116,7 @@ namespace RalroMex
 
         private void Btn_UpdateSW_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog dialog = new OpenFileDialog();
-            dialog = new OpenFileDialog
+            OpenFileDialog dialog = new OpenFileDialog
             {
                 Filter = "BIN files(*.bin*)|*.bin|All files(*.*)|*.*"
             };

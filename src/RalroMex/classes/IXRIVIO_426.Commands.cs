@@ -143,8 +143,7 @@ namespace RalroMex
 
         public int ResetDevice()
         {
-            int err = ModbusRTU.WriteRegister(RegAddr_Cmd, CMD_Reset);
-            return err;
+            return ModbusRTU.WriteRegister(RegAddr_Cmd, CMD_Reset);
         }
 
 
@@ -208,8 +207,7 @@ namespace RalroMex
 
         public int ReadAccessLevel()
         {
-            int err = ModbusRTU.ReadRegister(RegAddr_AccessLevelPassword,out DynamicValues.AccessLevel);
-            return err;
+            return ModbusRTU.ReadRegister(RegAddr_AccessLevelPassword,out DynamicValues.AccessLevel);
         }
 
 
@@ -795,9 +793,7 @@ namespace RalroMex
         //Ф-я очистки бита наличия новых регистров в текущих продуктах
         public int ClearNewRegValuesBit()
         {
-            int i = DynamicValues.BitState & (~0b00001000_00000000);
-            
-            return ModbusRTU.WriteRegister(RegAddr_BitState, (ushort)i);
+            return ModbusRTU.WriteRegister(RegAddr_BitState, (ushort)(DynamicValues.BitState & (~0b00001000_00000000)));
         }
 
         public int Calibrate_Span(ref bool[] sensors, ref bool[] results)
@@ -936,7 +932,7 @@ namespace RalroMex
 
             byte[] data_arr = Encoding.ASCII.GetBytes(GetNameCommand);
             int length = GetNameCommand.Length;
-            int err = Communication.Tranceive(ref data_arr, length);
+            Communication.Tranceive(ref data_arr, length);
             if (Communication.Buffer_str.Contains("ERROR") || Communication.Buffer_str.Contains("FAIL"))
             {
             }
@@ -965,8 +961,8 @@ namespace RalroMex
 
             byte[] data_arr = Encoding.ASCII.GetBytes(SetNameCommand);
 
-            int err, length = data_arr.Length;
-            err = Communication.Tranceive(ref data_arr, length);
+            int length = data_arr.Length;
+            Communication.Tranceive(ref data_arr, length);
 
 
             if (Communication.Buffer_str.Contains("ERROR") || Communication.Buffer_str.Contains("FAIL"))

@@ -360,7 +360,6 @@ namespace RalroMex
                 try
                 {
                     string version = docText.Substring(IXRIVIO_426_Main.Length, 6);
-                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(version);
                     UInt16 new_vers = UInt16.Parse(version.Remove(0, 2), System.Globalization.NumberStyles.HexNumber);
                     string current_vers = "v." + String.Format("{0:00}", BitConverter.GetBytes(MainWindow.device.DeviceInfo.FW_vers)[1]) + "." + String.Format("{0:00}", BitConverter.GetBytes(MainWindow.device.DeviceInfo.FW_vers)[0]);
                     string new_vers_str = "v." + String.Format("{0:00}", BitConverter.GetBytes(new_vers)[1]) + "." + String.Format("{0:00}", BitConverter.GetBytes(new_vers)[0]);
