@@ -110,11 +110,4 @@ namespace RalroMex
         }
         public static string AdapterName = "";
     }
-
-    public class Modbus
-    {
-        public Modbus()
-        {
-        }
-    }
 }

@@ -72,7 +72,7 @@ namespace RalroMex
         private List<ArchiveRecord> recordsList;
 
         // ------------------------------------------------
-        // Структуры для демо-режима (new_version)
+        // Структуры для демо-режима
         // ------------------------------------------------
 
         public Registers_General Demo_DeviceInfo;
